@@ -1,0 +1,28 @@
+using BaikaPro.Core;
+using BaikaPro.Rulesets;
+using PBase = FortuneKit.Application.Operations.PractitionerProfile;
+
+namespace BaikaPro.Application.Operations;
+
+/// <summary>
+/// MailReading PDFの生成結果（不可変レコード）。
+/// </summary>
+public sealed record MailReadingPdfResult(
+    string OutputPath,
+    long BytesWritten,
+    int PageCount,
+    int CharCount,
+    DateTimeOffset CreatedAt,
+    string Message);
+
+/// <summary>
+/// SNSタイルカードの書き出し要求（不可変レコード）。
+/// </summary>
+public sealed record SnsCardExportRequest(
+    SnsCardTemplateKind Template,
+    BaikaProfile Ruleset,
+    DateOnly Date,
+    SnsCardSizeKind Size,
+    SnsCardColorThemeKind ColorTheme,
+    PBase Practitioner,
+    string OutputDirectory);
