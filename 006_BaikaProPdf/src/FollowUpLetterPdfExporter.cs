@@ -4,7 +4,6 @@
  */
 using BaikaPro.Application.Operations;
 using BaikaPro.Core;
-using BaikaPro.Rulesets.Lu;
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;

@@ -17,7 +17,6 @@ using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FortuneKit.Application.Management;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Practice;
 using FortuneKit.Diagnostics;

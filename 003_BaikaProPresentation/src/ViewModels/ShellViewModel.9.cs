@@ -8,22 +8,13 @@
  */
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using BaikaPro.Application.Cockpit;
 using BaikaPro.Application.Operations;
-using BaikaPro.Core.Cast;
-using BaikaPro.Core.Direction;
-using BaikaPro.Core.HourBranch;
-using BaikaPro.Core.Hua;
-using BaikaPro.Core.Interpretation;
-using BaikaPro.Core.Reasoning;
-using BaikaPro.Core.Time;
 using BaikaPro.Pdf;
 using BaikaPro.Presentation.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Presentation.ViewModels;
 using BaikaPro.Presentation.Navigation;
-using BM = BaikaPro.Core.Meihua;
 
 namespace BaikaPro.Presentation.ViewModels;
 

@@ -20,7 +20,6 @@ using BaikaPro.Presentation.Models;
 using BaikaPro.Rulesets;
 using BaikaPro.Text;
 using CommunityToolkit.Mvvm.Input;
-using FortuneKit.Application.Management;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Practice;
 using FortuneKit.Presentation.ViewModels;

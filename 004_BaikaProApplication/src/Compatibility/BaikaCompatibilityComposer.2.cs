@@ -6,12 +6,6 @@
  * can be left out and then holds an empty array. Both types are records, so two instances with
  * equal members compare as equal.
  */
-using BaikaPro.Core.Relations;
-using BaikaPro.Core.Subject;
-using BaikaPro.Core.Transits;
-using BaikaPro.Rulesets.Baika;
-using BaikaPro.Rulesets.Baika.MultiSubject;
-using BaikaPro.Rulesets.Baika.Pro;
 
 namespace BaikaPro.Application.Compatibility;
 

@@ -3,8 +3,6 @@
  * newline after each line.
  */
 using System.Security.Cryptography;
-using BaikaPro.Core.Licensing;
-using BaikaPro.Core.Serialization;
 
 namespace BaikaPro.Application.Licensing;
 

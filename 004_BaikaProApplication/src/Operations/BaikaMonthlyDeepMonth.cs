@@ -1,6 +1,5 @@
 using BaikaPro.Application.Readings;
 using BaikaPro.Core.Services;
-using BaikaPro.Rulesets.Baselines;
 
 namespace BaikaPro.Application.Operations;
 

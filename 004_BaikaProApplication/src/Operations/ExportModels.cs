@@ -6,9 +6,6 @@
 using BaikaPro.Application.Readings;
 using BaikaPro.Core;
 using BaikaPro.Core.Domain;
-using BaikaPro.Core.Documents;
-using BaikaPro.Core.Subject;
-using BaikaPro.Rulesets.Baika.Pro;
 
 namespace BaikaPro.Application.Operations;
 

@@ -3,7 +3,6 @@
  * exporter maps one request to a result, and the store loads and saves a single
  * ReportLayoutSettings.
  */
-using BaikaPro.Core.Licensing;
 
 namespace BaikaPro.Application.Operations;
 

@@ -3,7 +3,6 @@
  * into its own result type. With one interface per document, callers can depend on a single
  * exporter at a time, and tests can replace one at a time.
  */
-using BaikaPro.Core.Licensing;
 
 namespace BaikaPro.Application.Operations;
 

@@ -5,15 +5,6 @@
 using BaikaPro.Application.Readings;
 using BaikaPro.Core;
 using BaikaPro.Core.Domain;
-using BaikaPro.Core.Documents;
-using BaikaPro.Core.Extensions;
-using BaikaPro.Core.Licensing;
-using BaikaPro.Core.Relations;
-using BaikaPro.Core.Subject;
-using BaikaPro.Text.Codes;
-using BaikaPro.Text.Hexagrams;
-using BaikaPro.Text.Pdf;
-using BaikaPro.Text.Trigrams;
 using System.IO.Compression;
 
 namespace BaikaPro.Application.Operations;

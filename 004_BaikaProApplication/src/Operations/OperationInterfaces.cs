@@ -2,8 +2,6 @@
  * Contracts for ICS calendar export and for a per-customer cast history that is read whole and
  * grows by appending.
  */
-using BaikaPro.Core.Documents;
-using BaikaPro.Core.Licensing;
 
 namespace BaikaPro.Application.Operations;
 

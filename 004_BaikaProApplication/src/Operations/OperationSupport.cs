@@ -4,20 +4,7 @@
  */
 using BaikaPro.Application.Readings;
 using BaikaPro.Core;
-using BaikaPro.Core.Serialization;
 using BaikaPro.Core.Domain;
-using BaikaPro.Core.Documents;
-using BaikaPro.Core.Transits;
-using BaikaPro.Core.Extensions;
-using BaikaPro.Core.Licensing;
-using BaikaPro.Core.Relations;
-using BaikaPro.Core.Subject;
-using BaikaPro.Rulesets.Baika;
-using BaikaPro.Rulesets.Baika.MultiSubject;
-using BaikaPro.Rulesets.Baika.Pro;
-using BaikaPro.Text.Codes;
-using BaikaPro.Text.Hexagrams;
-using BaikaPro.Text.Trigrams;
 using System.Security.Cryptography;
 
 namespace BaikaPro.Application.Operations;

@@ -5,14 +5,6 @@
 using BaikaPro.Application.Readings;
 using BaikaPro.Core;
 using BaikaPro.Core.Domain;
-using BaikaPro.Core.Documents;
-using BaikaPro.Core.Extensions;
-using BaikaPro.Core.Licensing;
-using BaikaPro.Core.Serialization;
-using BaikaPro.Core.Relations;
-using BaikaPro.Core.Subject;
-using BaikaPro.Rulesets.Baika.Pro;
-using BaikaPro.Text.Pdf;
 
 namespace BaikaPro.Application.Operations;
 

@@ -3,11 +3,6 @@
  * store that is handled as one set.
  */
 using BaikaPro.Core.Domain;
-using BaikaPro.Core.Extensions;
-using BaikaPro.Core.Licensing;
-using BaikaPro.Core.Documents;
-using BaikaPro.Core.Subject;
-using BaikaPro.Text.Codes;
 using System.Security.Cryptography;
 
 namespace BaikaPro.Application.Operations;

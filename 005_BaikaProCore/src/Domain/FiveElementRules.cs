@@ -64,7 +64,7 @@ public static class FiveElementRules
     /// Generating cycle: Metal to Water to Wood to Fire to Earth and back to Metal, so
     /// ProducedBy(Produces(e)) always equals e.
     /// </summary>
-    public static FiveElement Produces(FiveElement e) => e switch
+    public static FiveElement Produces(this FiveElement e) => e switch
     {
         FiveElement.Metal => FiveElement.Water,
         FiveElement.Water => FiveElement.Wood,
@@ -74,7 +74,7 @@ public static class FiveElementRules
         _ => throw new ArgumentOutOfRangeException(nameof(e)),
     };
 
-    public static FiveElement ProducedBy(FiveElement e) => e switch
+    public static FiveElement ProducedBy(this FiveElement e) => e switch
     {
         FiveElement.Water => FiveElement.Metal,
         FiveElement.Wood => FiveElement.Water,
@@ -88,7 +88,7 @@ public static class FiveElementRules
     /// Controlling cycle: Metal over Wood, Wood over Earth, Earth over Water, Water over Fire, Fire
     /// over Metal.
     /// </summary>
-    public static FiveElement Controls(FiveElement e) => e switch
+    public static FiveElement Controls(this FiveElement e) => e switch
     {
         FiveElement.Metal => FiveElement.Wood,
         FiveElement.Wood => FiveElement.Earth,
@@ -98,7 +98,7 @@ public static class FiveElementRules
         _ => throw new ArgumentOutOfRangeException(nameof(e)),
     };
 
-    public static FiveElement ControlledBy(FiveElement e) => e switch
+    public static FiveElement ControlledBy(this FiveElement e) => e switch
     {
         FiveElement.Wood => FiveElement.Metal,
         FiveElement.Earth => FiveElement.Wood,

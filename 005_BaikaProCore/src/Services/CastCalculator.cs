@@ -52,10 +52,10 @@ public sealed class CastCalculator : ICastCalculator
         var lower = _master.TrigramByNo(derivation.LowerNo);
         var primary = _master.HexagramOf(upper, lower);
         var set = HexagramMath.Derive(_master, primary, derivation.MovingLine);
-        // Under RiSaku the value comes from the converter for the actual date. Otherwise it is
+        // Under SolarTerm the value comes from the converter for the actual date. Otherwise it is
         // (monthNo + 1) mod 12, kept non-negative: month 1 gives 2, month 11 gives 0, and a leap
         // month 12 moved to 13 gives 2.
-        var sekki = profile.WangShuaiMonth == WangShuaiMonthRule.RiSaku ? _lunar.SetsuMonthBranch(jst) : ((monthNo + 1) % 12 + 12) % 12;
+        var sekki = profile.WangShuaiMonth == WangShuaiMonthMode.SolarTerm ? _lunar.SetsuMonthBranch(jst) : ((monthNo + 1) % 12 + 12) % 12;
         return new CastResult(input, lunar, derivation, set, sekki);
     }
 
@@ -67,7 +67,7 @@ public sealed class CastCalculator : ICastCalculator
         var sum = upperSum + hourBranch;
         return new CastDerivation(CastMethod.Time, yearBranch, monthNo, lunar.Day, hourBranch, upperSum, sum,
             HexagramMath.ModEight(upperSum), HexagramMath.ModEight(sum), HexagramMath.ModSix(sum), sum,
-            $"上卦=(年支{yearBranch}+月{monthNo}+日{lunar.Day})={upperSum} mod 8", $"下卦=(年支{yearBranch}+月{monthNo}+日{lunar.Day}+時支{hourBranch})={sum} mod 8", $"動爻=({sum}) mod 6");
+            $"上卦=(年支{yearBranch}+月{monthNo}+日{lunar.Day})={upperSum} mod 8", $"下卦=(年支{yearBranch}+月{monthNo}+日{lunar.Day}+時支{hourBranch})={sum} mod 8", $"動爻=({sum}) mod 6", null, []);
     }
 
     private static IReadOnlyList<int> RequireNumbers(CastInput input, int min, string label)
@@ -204,7 +204,7 @@ public sealed class CastCalculator : ICastCalculator
         if (n[0] is < 1 or > 8 || n[1] is < 1 or > 8) throw new BaikaCalculationException("手動指定の上卦・下卦は先天数1〜8です。");
         if (n[2] is < 1 or > 6) throw new BaikaCalculationException("手動指定の動爻は1〜6です。");
         return new CastDerivation(CastMethod.Manual, 0, 0, 0, 0, n[0], n[1], n[0], n[1], n[2], n[2],
-            $"上卦=先天数{n[0]}（指定）", $"下卦=先天数{n[1]}（指定）", $"動爻={n[2]}（指定）");
+            $"上卦=先天数{n[0]}（指定）", $"下卦=先天数{n[1]}（指定）", $"動爻={n[2]}（指定）", null, []);
     }
 
     private static CastDerivation RandomCast(CastInput input)

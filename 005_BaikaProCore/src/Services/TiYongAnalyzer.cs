@@ -66,12 +66,12 @@ public sealed class TiYongAnalyzer : ITiYongAnalyzer
         {
             switch (role.RelationToTi)
             {
-                case TiYongRelation.BothPeace:
-                case TiYongRelation.YongProduces:
+                case TiYongRelation.BiHe:
+                case TiYongRelation.YongShengTi:
                     beShengCount++;
                     break;
-                case TiYongRelation.TiBeats:
-                case TiYongRelation.YongBeats:
+                case TiYongRelation.TiShengYong:
+                case TiYongRelation.YongKeTi:
                     beKeCount++;
                     break;
                 default:
