@@ -338,7 +338,7 @@ internal static class ProToolsV3Cli
         BaikaReadingDocument document = ComposeDocument(provider, args);
         // The narrative, disclaimer included, is shaped by MailDraftBuilder to the category and
         // target length. The draft's bounds and headings feed the result JSON.
-        MailDraftBuilder.MailDraftResult draft = MailDraftBuilder.Build(ShellViewModel.BuildNarrativeText(document, addDisclaimer: true), category.Id, chars);
+        MailDraftBuilder.MailDraftResult draft = MailDraftBuilder.Build(ShellViewModel.BuildNarrativeText(document), category.Id, chars);
         MailTemplateSet template = provider.GetRequiredService<IMailTemplateStore>().Load();
         // Replaces both placeholders in each template part: {customerName} with the subject's name
         // and {category} with the resolved category label.
@@ -590,7 +590,7 @@ internal static class ProToolsV3Cli
         PractitionerProfile professional = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         TextReportExportResult result = provider.GetRequiredService<ITextReportExporter>().Export(new TextReportExportRequest(
             document.Subject.DisplayName, "梅花心易鑑定", document.Cast.ProfileDisplayName,
-            ShellViewModel.BuildNarrativeText(document, addDisclaimer: true), summary, dir, format, professional));
+            ShellViewModel.BuildNarrativeText(document), summary, dir, format, professional));
         WriteResultJson(dir, "text-export-result.json", new
         {
             Format = format.ToString(), result.OutputPath, result.BytesWritten, result.Message

@@ -109,7 +109,7 @@ internal static class VerificationCli
         Eq("G2 本卦", "天山遯", leap.Hexagrams.Primary.Name);
         Eq("G2 互卦", "天風姤", leap.Hexagrams.Mutual.Name);
         Eq("G2 変卦", "火山旅", leap.Hexagrams.Changed.Name);
-        Eq("G2 体用", TiYongRelation.ExecutesTi, leap.Reading.Analysis.TiYong.Relation);
+        Eq("G2 体用", TiYongRelation.TiShengYong, leap.Reading.Analysis.TiYong.Relation);
 
         // Third golden cast, checking a different primary, mutual and changed hexagram set and a
         // different TiYong relation.
@@ -117,7 +117,7 @@ internal static class VerificationCli
         Eq("G1 本卦", "雷沢帰妹", normal.Hexagrams.Primary.Name);
         Eq("G1 互卦", "水火既済", normal.Hexagrams.Mutual.Name);
         Eq("G1 変卦", "震為雷", normal.Hexagrams.Changed.Name);
-        Eq("G1 体用", TiYongRelation.CommonBoth, normal.Reading.Analysis.TiYong.Relation);
+        Eq("G1 体用", TiYongRelation.YongKeTi, normal.Reading.Analysis.TiYong.Relation);
 
         // ---------------------------------------------------------------- Live shell render paths
         var hadActivation = shell.IsActivated;
@@ -708,7 +708,7 @@ internal static class VerificationCli
         }
         shell.SelectedScreen = key switch
         {
-            "diagnostics" or "first-run" or "firstrun" => AppScreen.Diagnostics,
+            "diagnostics" or "first-run" or "firstrun" => AppScreen.FirstRun,
             "activation" or "manual-activation" => AppScreen.Activation,
             "dashboard" => AppScreen.Dashboard,
             "customers" or "customer" => AppScreen.Customers,
@@ -716,23 +716,23 @@ internal static class VerificationCli
             "chart" or "board" => AppScreen.Chart,
             "details" => AppScreen.Details,
             "cycles" or "fortune" => AppScreen.Fortune,
-            "comparison" or "ruleset-comparison" => AppScreen.RuleSetComparison,
+            "comparison" or "ruleset-comparison" => AppScreen.Comparison,
             "compatibility" => AppScreen.Compatibility,
             "group" => AppScreen.Group,
-            "editor" or "reading-editor" => AppScreen.ReadingEditor,
+            "editor" or "reading-editor" => AppScreen.Editor,
             "pdf" => AppScreen.Pdf,
             "practice" => AppScreen.Practice,
             "takujitsu" or "signature" or "external" => AppScreen.Takujitsu,
             "tools" => AppScreen.Tools,
-            "ruleset" or "ruleset-settings" => AppScreen.RuleSet,
-            "master-data" or "glossary" or "master" => AppScreen.MasterData,
+            "ruleset" or "ruleset-settings" => AppScreen.RuleSetSettings,
+            "master-data" or "glossary" or "master" => AppScreen.Master,
             "settings" => AppScreen.Settings,
-            "assistant" or "ai" or "ai-assistant" or "chat" => AppScreen.Chat,
+            "assistant" or "ai" or "ai-assistant" or "chat" => AppScreen.Ai,
             "studio" or "report-studio" => AppScreen.ReportStudio,
-            "bunko" or "library" or "kaisetsu-bunko" => AppScreen.Library,
+            "bunko" or "library" or "kaisetsu-bunko" => AppScreen.LibraryViewer,
             "cockpit" or "live-cockpit" or "live" => AppScreen.LiveCockpit,
             "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailReadingPack,
-            "present" or "presentation" => AppScreen.Present,
+            "present" or "presentation" => AppScreen.PresentationMode,
             _ => AppScreen.Chart,
         };
     }

@@ -92,7 +92,7 @@ public static class MasterCatalog {
             new("流派", "閏月", RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Leap, profile.LeapMonth), "月数の数え方"),
             new("流派", "旺衰の月基準", RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.WangShuai, profile.WangShuaiMonth), "旺相休囚死を引く月"),
             new("流派", "体用の序列", string.Join(" ＞ ", JudgementTable.OrderOf(profile).Select(FiveElementRules.ToJa)),
-                profile.JudgementProfile == JudgementProfileKind.Canonical ? "標準序列" : "ユーザー定義の序列"),
+                profile.JudgementProfile == JudgementProfileKind.Standard ? "標準序列" : "ユーザー定義の序列"),
             new("マスタ", "卦・類象・旺衰表の版", master.Version, "起動時に整合を検証します"),
             new("マスタ", "八卦", $"{master.Trigrams.Count}卦", "先天八卦数（乾1〜坤8）"),
             new("マスタ", "六十四卦", $"{master.Hexagrams.Count}卦", "卦名・短い象意のみ（卦辞・爻辞の事典は収録しません）"),

@@ -22,19 +22,19 @@ public static class RuleSetAxisLabels
 
     public static readonly (string Label, DayBoundary Value)[] Day =
     [
-        ("暦日0時で切替（標準）", DayBoundary.CalendarMidnight),
-        ("23時から翌日扱い（晩子時）", DayBoundary.From23h)
+        ("暦日0時で切替（標準）", DayBoundary.Midnight),
+        ("23時から翌日扱い（晩子時）", DayBoundary.LateZiNextDay)
     ];
 
     public static readonly (string Label, LeapMonthMode Value)[] Leap =
     [
-        ("本月と同数（標準）", LeapMonthMode.SameNumber),
+        ("本月と同数（標準）", LeapMonthMode.SameAsMonth),
         ("次月として数える", LeapMonthMode.NextMonth)
     ];
 
     public static readonly (string Label, WangShuaiMonthMode Value)[] WangShuai =
     [
-        ("節月（二十四節気・標準）", WangShuaiMonthMode.Setsugetsu),
+        ("節月（二十四節気・標準）", WangShuaiMonthMode.SolarTerm),
         ("旧暦の月", WangShuaiMonthMode.LunarMonth)
     ];
 

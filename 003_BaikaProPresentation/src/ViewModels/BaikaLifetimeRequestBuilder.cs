@@ -44,7 +44,7 @@ public static class BaikaLifetimeRequestBuilder
                 "一生鑑定書はプロプレミアム版限定の機能です。プロプレミアム版でご利用いただけます。");
         }
         var life = composer.ComposeLife(subject, birthJst, birthTimeKnown, profile);
-        var subjectKey = BaikaSubjectKey.Build(subject, reason: "", life.Reading.Input, profile);
+        var subjectKey = BaikaSubjectKey.Build(subject, question: "", life.Reading.Input, profile);
         var chart = new ChartPresenter(life);
         // The list keeps four slot entries, and only the first two carry SVG. The last two are
         // passed to the factory as empty strings.
@@ -275,15 +275,15 @@ public static class BaikaLifetimeRequestBuilder
 
         // Only the producing element and the same element get branch labels from the timing data.
         // The other three pass an empty string.
-        Add("体を生ずる五行（用生体）", TiYongRelation.YongToTi, te.ProducedBy(),
+        Add("体を生ずる五行（用生体）", TiYongRelation.YongShengTi, te.ProducedBy(),
             t.SupportBranchesLabel, $"この五行の気を日常に取り入れると支えを得やすくなります。{text.FindTiming(BaikaTextKeys.Element(te.ProducedBy()))}");
-        Add("体と同じ五行（比和）", TiYongRelation.Same, te,
+        Add("体と同じ五行（比和）", TiYongRelation.BiHe, te,
             t.SameBranchesLabel, "同じ気が重なる場面では調和と安定を保ちやすくなります。");
-        Add("体が剋す五行（体剋用）", TiYongRelation.TiToYong, te.Controls(), "",
+        Add("体が剋す五行（体剋用）", TiYongRelation.TiKeYong, te.Controls(), "",
             "この五行に関わる事柄は、体の側が主導しやすい反面、形になるまでに時間がかかる傾向を意識して進めます。");
-        Add("体が生ずる五行（体生用）", TiYongRelation.TiToYongProduce, te.Produces(), "",
+        Add("体が生ずる五行（体生用）", TiYongRelation.TiShengYong, te.Produces(), "",
             "この五行に関わる事柄では、力が外へ流れて消耗しやすいため、引き受ける範囲と休息の配分を意識します。");
-        Add("体を剋す五行（用剋体）", TiYongRelation.YongToTiControl, te.ControlledBy(), "",
+        Add("体を剋す五行（用剋体）", TiYongRelation.YongKeTi, te.ControlledBy(), "",
             "この五行の気が強まる場面では、負荷や制約を感じやすいため、無理を避けて早めに調整します。");
 
         // Lists every trigram of the given element. Each shows its correspondences for four

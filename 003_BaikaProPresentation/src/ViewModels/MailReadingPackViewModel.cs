@@ -151,7 +151,7 @@ public sealed partial class MailReadingPackViewModel : ObservableObject
         var category = MailDraftBuilder.ResolveCategory(SelectedCategoryId);
         try
         {
-            var source = ShellViewModel.BuildNarrativeText(_document, includeStatusBlock: true);
+            var source = ShellViewModel.BuildNarrativeText(_document, includeDeepReadings: true);
             var result = MailDraftBuilder.Build(source, category.Id, TargetChars);
             DraftText = result.Text;
             CharCount = result.CharCount;
@@ -209,11 +209,11 @@ public sealed partial class MailReadingPackViewModel : ObservableObject
                 CustomerName: name,
                 CategoryLabel: category.Label,
                 TargetChars: TargetChars,
-                DraftText: DraftText,
-                GreetingText: Fill(GreetingTemplate),
-                ClosingText: Fill(ClosingTemplate),
-                DisclaimerText: Fill(DisclaimerTemplate),
-                OutputRoot: outputRoot,
+                DraftBody: DraftText,
+                Greeting: Fill(GreetingTemplate),
+                Closing: Fill(ClosingTemplate),
+                Disclaimer: Fill(DisclaimerTemplate),
+                OutputDirectory: outputRoot,
                 Profile: profile);
             var result = _pdfExporter.Export(request);
             // The exporter's message and the output path are shown on two lines.

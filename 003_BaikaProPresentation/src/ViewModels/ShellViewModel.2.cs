@@ -212,6 +212,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty] private string _timingToolElement = "木";
 
     // 用語辞典。
+    /// <summary>
+    /// Rebuilt from GlossaryAll each time GlossaryFilter changes.
+    /// </summary>
     [ObservableProperty] private IReadOnlyList<GlossaryRow> _glossaryRows = Array.Empty<GlossaryRow>();
     /// <summary>用語辞典の絞り込み文字列。</summary>
     [ObservableProperty] private string _glossaryFilter = "";

@@ -188,7 +188,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // passes a null order.
         var judgement = RuleSetAxisLabels.Parse(RuleSetAxisLabels.Judgement, UserJudgement);
         IReadOnlyList<TiYongRelation> order = null;
-        if (judgement == JudgementProfileKind.UserDefinedPriorityOrder)
+        if (judgement == JudgementProfileKind.UserDefined)
         {
             var parts = new[] { UserOrder1, UserOrder2, UserOrder3, UserOrder4, UserOrder5 };
             // Picking the same relation in slots 1 and 3 leaves four distinct values, so the

@@ -88,7 +88,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
     /// <summary>時支を加える入力チェックを出すかどうか（対応する筮法のみ）。</summary>
     public bool UsesHourBranchOption =>
-        CastMethodCatalog.OfLabel(SelectedCastMethodLabel).Method is CastMethod.Tuigu or CastMethod.Shugua;
+        CastMethodCatalog.OfLabel(SelectedCastMethodLabel).Method is CastMethod.Number2 or CastMethod.Number3;
 
     /// <summary>起卦時刻欄は「今」オンのとき触れない（今は押した瞬間に固定する）。</summary>
     public bool IsCastMomentEditable => !IntakeUseNow;
@@ -118,12 +118,12 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         try
         {
             // The numbers field is always overwritten, even for methods that don't use numbers.
-            // The single SampleText goes to the text field for DaheKou and to the direction field
-            // for EightCompassHeiyi.
+            // The single SampleText goes to the text field for Characters and to the direction
+            // field for Direction.
             CastNumbersText = entry.SampleNumbers;
-            if (entry.Method == CastMethod.DaheKou)
+            if (entry.Method == CastMethod.Characters)
                 CastText = entry.SampleText;
-            if (entry.Method == CastMethod.EightCompassHeiyi)
+            if (entry.Method == CastMethod.Direction)
                 CastDirectionText = entry.SampleText;
         }
         finally
@@ -222,26 +222,25 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         var method = CastMethodCatalog.OfLabel(SelectedCastMethodLabel).Method;
         var nums = ParseNumbers(CastNumbersText);
 
-        // Each method takes only the fields it needs. Random uses just the moment; Tuigu and
-        // Shugua add the numbers and the hour-branch checkbox; DaheKou takes the text;
-        // EightCompassHeiyi passes the lower direction (trimmed, or null when blank) and the
-        // direction text; LiuYanShichenhou parses the first non-empty chunk as a long hour-number
-        // override, or null if it doesn't parse. Every other method gets the number list.
+        // Each method takes only the fields it needs. Number2 and Number3 add the numbers and
+        // the hour-branch checkbox; Characters takes the text; Direction passes the lower
+        // direction (trimmed, or null when blank) and the direction text; Random parses the first
+        // non-empty chunk as a long seed, or null (the moment's ticks) if it doesn't parse. Every
+        // other method gets the number list.
         input = method switch
         {
-            CastMethod.Random => new CastInput(CastMethod.Random, at),
-            CastMethod.Tuigu or CastMethod.Shugua =>
-                new CastInput(method, at, nums, includeHourBranch: CastIncludeHourBranch),
-            CastMethod.DaheKou =>
-                new CastInput(CastMethod.DaheKou, at, null, CastText),
-            CastMethod.EightCompassHeiyi =>
-                new CastInput(CastMethod.EightCompassHeiyi, at, null,
+            CastMethod.Number2 or CastMethod.Number3 =>
+                new CastInput(method, at, nums, IncludeHourBranch: CastIncludeHourBranch),
+            CastMethod.Characters =>
+                new CastInput(CastMethod.Characters, at, null, CastText),
+            CastMethod.Direction =>
+                new CastInput(CastMethod.Direction, at, null,
                     string.IsNullOrWhiteSpace(CastDirectionLowerText)
                         ? null : CastDirectionLowerText.Trim(),
                     CastDirectionText),
-            CastMethod.LiuYanShichenhou =>
-                new CastInput(CastMethod.LiuYanShichenhou, at,
-                    hourNumberOverride: long.TryParse(
+            CastMethod.Random =>
+                new CastInput(CastMethod.Random, at,
+                    Seed: long.TryParse(
                         NumberSplit.Split(CastNumbersText ?? "").FirstOrDefault(x => x.Length > 0), out var n)
                         ? n : null),
             _ => new CastInput(method, at, nums)

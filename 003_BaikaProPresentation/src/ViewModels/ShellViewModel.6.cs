@@ -439,7 +439,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         foreach (var entry in CastMethodCatalog.All)
         {
             // In trial mode only the date-and-time method is compared.
-            if (IsTrial && entry.Method != CastMethod.DateTime) continue;
+            if (IsTrial && entry.Method != CastMethod.Time) continue;
             var isSelected = entry.Method == selectedMethod;
             // Only the currently selected method uses the user's input fields, and only when they
             // are non-blank; every other method uses its catalog sample values.
@@ -448,7 +448,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             var direction = isSelected && !string.IsNullOrWhiteSpace(CastDirectionText) ? CastDirectionText : entry.SampleText;
             // The source label tells which values produced each row: cast time only, the input
             // fields, or sample values.
-            var source = entry.Method == CastMethod.DateTime
+            var source = entry.Method == CastMethod.Time
                 ? "起卦日時のみ"
                 : isSelected && (!string.IsNullOrWhiteSpace(CastNumbersText) || !string.IsNullOrWhiteSpace(CastText) || !string.IsNullOrWhiteSpace(CastDirectionText))
                     ? "入力欄の値"
@@ -456,11 +456,11 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // Each method receives only the input it uses; the fallback arm passes numbers.
             var input = entry.Method switch
             {
-                CastMethod.DateTime => new CastInput(entry.Method, at, null, null, null, null, false),
-                CastMethod.SingleNumber or CastMethod.TwoNumbers => new CastInput(entry.Method, at, numbers, null, null, null, false),
-                CastMethod.Text => new CastInput(entry.Method, at, null, text, null, null, false),
+                CastMethod.Time => new CastInput(entry.Method, at, null, null, null, null, false),
+                CastMethod.ObjectCount or CastMethod.Number2 => new CastInput(entry.Method, at, numbers, null, null, null, false),
+                CastMethod.Characters => new CastInput(entry.Method, at, null, text, null, null, false),
                 CastMethod.Direction => new CastInput(entry.Method, at, null, null, direction, null, false),
-                CastMethod.RandomSeed => new CastInput(entry.Method, at, null, null, null, numbers.Count > 0 ? numbers[0] : (long?)null, false),
+                CastMethod.Random => new CastInput(entry.Method, at, null, null, null, numbers.Count > 0 ? numbers[0] : (long?)null, false),
                 _ => new CastInput(entry.Method, at, numbers, null, null, null, false),
             };
             try
@@ -544,13 +544,4 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // The master rows depend on the selected profile, so they are rebuilt from it.
         MasterRows = MasterCatalog.BuildMasterRows(CurrentSelectedProfile(), _master);
     }
-
-    [ObservableProperty]
-    private string _selectedRuleSetId;
-
-    [ObservableProperty]
-    private string _userYear;
-
-    [ObservableProperty]
-    private string _userDay;
 }

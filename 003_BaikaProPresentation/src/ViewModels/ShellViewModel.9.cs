@@ -85,21 +85,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     private static readonly Regex NumberSplit = new(@"[^\d]+", RegexOptions.Compiled);
 
-    [ObservableProperty]
-    private string _timingToolElement;
-
-    /// <summary>
-    /// Rebuilt from GlossaryAll each time GlossaryFilter changes.
-    /// </summary>
-    [ObservableProperty]
-    private IReadOnlyList<GlossaryRow> _glossaryRows;
-
-    [ObservableProperty]
-    private string _glossaryFilter;
-
-    [ObservableProperty]
-    private IReadOnlyList<MasterRow> _masterRows;
-
     /// <summary>
     /// A rule-set switch updates the displayed name, then rebuilds the master rows, then recomputes
     /// the chart and refreshes the fortune cycles, in that order.
@@ -131,7 +116,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         }
         OnPropertyChanged(nameof(CurrentScreenTitle));
         SyncNavSelection();
-        if (value is AppScreen.Cockpit or AppScreen.CockpitNotes or AppScreen.CockpitHistory)
+        if (value is AppScreen.LiveCockpit)
         {
             SyncCockpit();
         }

@@ -492,8 +492,8 @@ public partial class ShellViewModel
         var presets = new System.Collections.Generic.List<(string Title, BaikaProfile Profile)>
         {
             ("標準（旧正月・暦日0時・本月同数・節月）", BaikaProfilePresets.Standard),
-            ("年の切替＝立春", BaikaProfilePresets.UserDefined(YearBoundary.GregorianFebruary4)),
-            ("日の切替＝23時から翌日", BaikaProfilePresets.UserDefined(dayBoundary: DayBoundary.ZiFrom23)),
+            ("年の切替＝立春", BaikaProfilePresets.UserDefined(YearBoundary.Risshun)),
+            ("日の切替＝23時から翌日", BaikaProfilePresets.UserDefined(dayBoundary: DayBoundary.LateZiNextDay)),
             ("閏月＝次月として数える", BaikaProfilePresets.UserDefined(leapMonthMode: LeapMonthMode.NextMonth)),
             ("旺衰＝旧暦の月", BaikaProfilePresets.UserDefined(wangShuaiMonthMode: WangShuaiMonthMode.LunarMonth)),
             ("プリセット「立春切替・23時切替」", BaikaProfilePresets.RisshunLateZi)

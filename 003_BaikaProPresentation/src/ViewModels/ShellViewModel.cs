@@ -75,17 +75,15 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// Generates SelectedCustomer; together with SelectedCompatibilityCustomerB it holds the two
     /// parties of a compatibility reading.
     /// </summary>
-    [ObservableProperty] private CustomerListItem _selectedCustomer;
-    [ObservableProperty] private CustomerListItem _selectedCompatibilityCustomerB;
-    [ObservableProperty] private BaikaCompatibilityDocument _lastCompatibility;
+    [ObservableProperty] private CustomerListItem? _selectedCustomer;
+    [ObservableProperty] private CustomerListItem? _selectedCompatibilityCustomerB;
+    [ObservableProperty] private BaikaCompatibilityDocument? _lastCompatibility;
 
     // 今年の運勢（年運・統合年月リスト）の直近キャッシュ。
     private BaikaReadingDocument _lifeDocument;
     private ReadingSubject _lifeSubject;
     private string _lifeProfileKey;
     private string _lifeKey;
-    private BaikaPeriodDocument _lifeYearDocument;
-    private BaikaMonthlySeries _lifeMonthlySeries;
 
     /// <summary>当日の方法別キャスト履歴の保存先。</summary>
     private readonly ICastHistoryStore _castHistoryStore;
@@ -112,11 +110,11 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// PreviewStatus) carry the chart and the live preview state, and their change notifications
     /// can reach the UI.
     /// </summary>
-    [ObservableProperty] private ChartPresenter _presenter;
-    [ObservableProperty] private string _previewText;
-    [ObservableProperty] private string _readingEditorText;
+    [ObservableProperty] private ChartPresenter? _presenter;
+    [ObservableProperty] private string? _previewText;
+    [ObservableProperty] private string? _readingEditorText;
     [ObservableProperty] private bool _isPreviewBusy;
-    [ObservableProperty] private string _previewStatus;
+    [ObservableProperty] private string? _previewStatus;
 
     private bool _externalNotesLoaded;
     private bool _suppressNoteSave;
