@@ -1,6 +1,7 @@
 /*
- * Decides the screen the app opens on: the first-run diagnostics once, then the activation screen
- * while the copy is locked (not activated and trial use not allowed), else the dashboard.
+ * Decides the screen the app opens on: the diagnostics until the app state records the first run
+ * as completed, then the activation screen while the copy is locked (not activated and trial use
+ * not allowed), else the dashboard.
  */
 using FortuneKit.Licensing;
 
@@ -24,13 +25,10 @@ public sealed class GetStartupRouteUseCase
         _licenses = licenses;
     }
 
-    /// <summary>The first run is recorded as done when its route is handed out, so it is shown once.</summary>
     public StartupRoute Execute(bool allowTrialUsage)
     {
-        var state = _appState.Load();
-        if (!state.FirstRunCompleted)
+        if (!_appState.Load().FirstRunCompleted)
         {
-            _appState.Save(state with { FirstRunCompleted = true });
             return StartupRoute.Diagnostics;
         }
         return _licenses.GetStatus().IsActivated || allowTrialUsage ? StartupRoute.Dashboard : StartupRoute.Activation;

@@ -1,5 +1,6 @@
 /*
- * The start route from the stored app state and the stored licence: first run, locked, activated.
+ * The start route from the stored app state and the stored licence: first run, locked, trial,
+ * activated.
  */
 using System.Security.Cryptography;
 using FortuneKit.Application.Startup;
@@ -17,7 +18,7 @@ public sealed class StartupRouteTests : IDisposable
     [InlineData(false, false, StartupRoute.Activation)]
     [InlineData(false, true, StartupRoute.Dashboard)]
     [InlineData(true, false, StartupRoute.Dashboard)]
-    public void FirstRunThenActivationWhileLockedElseDashboard(bool activated, bool allowTrial, StartupRoute later)
+    public void DiagnosticsUntilFirstRunDoneThenActivationWhileLockedElseDashboard(bool activated, bool allowTrial, StartupRoute later)
     {
         using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         var service = new LicenseService();
@@ -26,9 +27,11 @@ public sealed class StartupRouteTests : IDisposable
         {
             Assert.True(licenses.Activate(service.IssueToken("BKA-00002", [], key, "batch").Compact).IsActivated);
         }
-        var statePath = Path.Combine(_dir, "app-state.json");
+        var state = new JsonAppStateStore(Path.Combine(_dir, "app-state.json"));
+        var route = new GetStartupRouteUseCase(state, licenses);
 
-        Assert.Equal(StartupRoute.Diagnostics, new GetStartupRouteUseCase(new JsonAppStateStore(statePath), licenses).Execute(allowTrial));
-        Assert.Equal(later, new GetStartupRouteUseCase(new JsonAppStateStore(statePath), licenses).Execute(allowTrial));
+        Assert.Equal(StartupRoute.Diagnostics, route.Execute(allowTrial));
+        state.Save(state.Load() with { FirstRunCompleted = true });
+        Assert.Equal(later, route.Execute(allowTrial));
     }
 }
