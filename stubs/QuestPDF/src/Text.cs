@@ -21,10 +21,11 @@ internal sealed class TextSpan
 internal sealed class TextElement : Box
 {
     private const string NoLineStart = "、。，．,.)）」』】〕〉》ゝゞーぁぃぅぇぉっゃゅょァィゥェォッャュョ々・：；！？!?:;";
-    private static readonly ConcurrentDictionary<(SKTypeface, float, bool), SKFont> Fonts = new();
+    private static readonly ConcurrentDictionary<(SKTypeface, float), SKFont> Fonts = new();
     private static readonly TextStyle Defaults = new() { Size = 12, Color = "#000000", Weight = 400, LineHeight = 1.2f };
 
-    private readonly record struct Glyph(string Text, SKFont Font, SKColor Color, float W, float LineHeight, bool Break = false)
+    /// <param name="Bold">Drawn twice, a hair apart, for a weight the font file does not have.</param>
+    private readonly record struct Glyph(string Text, SKFont Font, SKColor Color, bool Bold, float W, float LineHeight, bool Break = false)
     {
         public bool IsSpace => Text == " ";
         public bool IsLatin => Text.Length == 1 && Text[0] < 0x2E80 && !IsSpace;
@@ -59,12 +60,12 @@ internal sealed class TextElement : Box
             foreach (var rune in text.EnumerateRunes())
             {
                 var face = FontManager.ForCharacter(primary, rune.Value);
-                var font = Fonts.GetOrAdd((face, size, weight >= 600 && face.FontWeight < weight - 100),
-                    k => new SKFont(k.Item1, k.Item2) { Embolden = k.Item3, Subpixel = true, Hinting = SKFontHinting.None });
+                var font = Fonts.GetOrAdd((face, size), k => new SKFont(k.Item1, k.Item2) { Subpixel = true, Hinting = SKFontHinting.None });
+                var bold = weight >= 600 && face.FontWeight < weight - 100;
                 var s = rune.ToString();
                 yield return rune.Value == '\n'
-                    ? new Glyph("", font, color, 0, lineHeight, Break: true)
-                    : new Glyph(s, font, color, font.MeasureText(s), lineHeight);
+                    ? new Glyph("", font, color, bold, 0, lineHeight, Break: true)
+                    : new Glyph(s, font, color, bold, font.MeasureText(s), lineHeight);
             }
         }
     }
@@ -142,20 +143,21 @@ internal sealed class TextElement : Box
     {
         float x = 0;
         using var paint = new SKPaint { IsAntialias = true };
-        // Neighbouring glyphs of one font and colour are drawn as one run.
+        // Neighbouring glyphs of one font, colour and weight are drawn as one run.
         for (var i = 0; i < line.Glyphs.Length;)
         {
             var g = line.Glyphs[i];
             var j = i;
             var run = new System.Text.StringBuilder();
             var runW = 0f;
-            for (; j < line.Glyphs.Length && line.Glyphs[j].Font == g.Font && line.Glyphs[j].Color == g.Color; j++)
+            for (; j < line.Glyphs.Length && line.Glyphs[j].Font == g.Font && line.Glyphs[j].Color == g.Color && line.Glyphs[j].Bold == g.Bold; j++)
             {
                 run.Append(line.Glyphs[j].Text);
                 runW += line.Glyphs[j].W;
             }
             paint.Color = g.Color;
             ctx.Canvas.DrawText(run.ToString(), x, top + line.Baseline, SKTextAlign.Left, g.Font, paint);
+            if (g.Bold) ctx.Canvas.DrawText(run.ToString(), x + g.Font.Size / 32, top + line.Baseline, SKTextAlign.Left, g.Font, paint);
             x += runW;
             i = j;
         }
