@@ -43,7 +43,7 @@ public sealed class BaikaCompatibilityComposer : IBaikaCompatibilityComposer
     /// <summary>体の五行の関係による基礎点。</summary>
     private static int BasePoints(TiYongRelation r) => r switch
     {
-        TiYongRelation.YongSheng => 90,     // 用が体を生じる
+        TiYongRelation.YongShengTi => 90,     // 用が体を生じる
         TiYongRelation.BiHe => 80,          // 比和
         TiYongRelation.TiKeYong => 65,      // 体が用を剋す
         TiYongRelation.TiShengYong => 50,   // 体が用を生じる
@@ -54,7 +54,7 @@ public sealed class BaikaCompatibilityComposer : IBaikaCompatibilityComposer
     /// <summary>結合卦の体用5型による加減。</summary>
     private static int JointPoints(TiYongRelation r) => r switch
     {
-        TiYongRelation.YongSheng => 10,
+        TiYongRelation.YongShengTi => 10,
         TiYongRelation.BiHe => 5,
         TiYongRelation.TiKeYong => 0,
         TiYongRelation.TiShengYong => -5,
@@ -65,7 +65,7 @@ public sealed class BaikaCompatibilityComposer : IBaikaCompatibilityComposer
     /// <summary>互卦・変卦の、結合卦の体への流れによる加減（各+5／−5）。</summary>
     private static int FlowPoints(TiYongRelation r) => r switch
     {
-        TiYongRelation.YongSheng or TiYongRelation.BiHe => 5,
+        TiYongRelation.YongShengTi or TiYongRelation.BiHe => 5,
         TiYongRelation.YongKeTi or TiYongRelation.TiShengYong => -5,
         _ => 0,
     };
@@ -110,21 +110,21 @@ public sealed class BaikaCompatibilityComposer : IBaikaCompatibilityComposer
             // ranges from 15 to 110, so only the upper bound is ever clipped, to 100.
             int score = Math.Clamp(baseScore + joint + flow, 0, 100);
             scores.Add(new BaikaCompatibilityThemeScore(
-                Id: theme,
+                ThemeId: theme,
                 Label: BaikaCompatibilityThemes.Label(theme),
                 Score: score,
-                Base: baseScore,
+                BaseScore: baseScore,
                 JointAdjust: joint,
                 FlowAdjust: flow,
-                PrimaryName: c.Joint.Hexagrams.Primary.Name,
-                TiRelationLabel: RationaleLabels.Relation(analysis.TiYong.Relation),
-                MovingLine: c.Joint.Derivation.MovingLine));
+                JointHexagramName: c.Joint.Hexagrams.Primary.Name,
+                JointRelationLabel: RationaleLabels.Relation(analysis.TiYong.Relation),
+                JointMovingLine: c.Joint.Derivation.MovingLine));
 
             // Keys the reading by theme id and reuses the joint cast's own input, so the composed
             // reading restates the same hexagram that was scored.
             jointReadings[theme] = _readingComposer.Compose(new BaikaReadingRequest(
                 Subject: new ReadingSubject($"{request.PersonA.DisplayName}・{request.PersonB.DisplayName}"),
-                Theme: $"相性（{BaikaCompatibilityThemes.Label(theme)}）",
+                Question: $"相性（{BaikaCompatibilityThemes.Label(theme)}）",
                 Input: c.Joint.Input,
                 Profile: profile));
         }

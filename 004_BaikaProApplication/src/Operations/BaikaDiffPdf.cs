@@ -42,11 +42,11 @@ public static class BaikaSignedText
     /// </summary>
     public static string RelationShort(TiYongRelation? r) => r switch
     {
-        TiYongRelation.Production => "用生",
-        TiYongRelation.Equal => "比和",
-        TiYongRelation.TiRestrictsYong => "体剋",
-        TiYongRelation.TiProducesYong => "体生",
-        TiYongRelation.YongRestrictsTi => "用剋",
+        TiYongRelation.YongShengTi => "用生",
+        TiYongRelation.BiHe => "比和",
+        TiYongRelation.TiKeYong => "体剋",
+        TiYongRelation.TiShengYong => "体生",
+        TiYongRelation.YongKeTi => "用剋",
         _ => "",
     };
 }

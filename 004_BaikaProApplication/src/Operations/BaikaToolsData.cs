@@ -111,8 +111,8 @@ public sealed class BaikaToolsData
         }
 
         foreach (var m in leapMonths)
-            warnings.Add($"この月には閏{m}月の日が含まれます。月数は{(profile.LeapMonth == LeapMonthMode.RegularMonth ? "本月と同じ数" : "次の月の数")}で数えています（流派設定）。");
-        if (profile.DayBoundary == DayBoundary.LateNightRollover)
+            warnings.Add($"この月には閏{m}月の日が含まれます。月数は{(profile.LeapMonth == LeapMonthMode.SameAsMonth ? "本月と同じ数" : "次の月の数")}で数えています（流派設定）。");
+        if (profile.DayBoundary == DayBoundary.LateZiNextDay)
             warnings.Add("日の切替が「23時から翌日」の流派です。23時台に起卦するときは、翌日の日数を使います（表は各日の正午を基準にしています）。");
         // Inserted at position 0 after the loop, so this general note always heads the list ahead
         // of the per-day warnings.
@@ -220,7 +220,7 @@ public sealed class BaikaToolsData
             // Uses the zi-start day boundary whatever the profile says; only the year boundary
             // comes from the profile.
             var nextInfo = _lunar.ToLunar(next.ToDateTime(new TimeOnly(12, 0)),
-                DayBoundary.ZiStart, profile.YearBoundary);
+                DayBoundary.LateZiNextDay, profile.YearBoundary);
             if (nextInfo.Year != lunarYear || nextInfo.Month != lunarMonth || nextInfo.IsLeap)
                 return cursor;
             cursor = next;

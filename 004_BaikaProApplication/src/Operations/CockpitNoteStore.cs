@@ -18,16 +18,6 @@ public sealed record CockpitNoteEntry(
     string Text,
     string EntryId = "");
 
-/// <summary>コックピットの鑑定メモの格納先（顧客IDごとのメモ列）</summary>
-public interface ICockpitNoteStore
-{
-    IReadOnlyList<CockpitNoteEntry> Load(string customerId);
-    void Append(string customerId, CockpitNoteEntry entry);
-    void Update(string customerId, CockpitNoteEntry entry);
-    void Delete(string customerId, string entryId);
-    void DeleteAll(string customerId);
-}
-
 /// <summary>JSON1ファイル＝顧客ID → メモ列。</summary>
 public sealed class JsonCockpitNoteStore : ICockpitNoteStore
 {

@@ -23,7 +23,7 @@ public interface ITextReportExporter
 
 public interface IReportLayoutStore
 {
-    ReportLayoutSettings Load();
+    ReportLayoutSettings? Load();
 
     void Save(ReportLayoutSettings settings);
 }

@@ -120,7 +120,7 @@ public static class BaikaDeepReadingSelector
         Core.Domain.CastMethod.Time => "time",
         Core.Domain.CastMethod.Number2 => "number2",
         Core.Domain.CastMethod.Number3 => "number3",
-        Core.Domain.CastMethod.Object => "object",
+        Core.Domain.CastMethod.ObjectCount => "object",
         Core.Domain.CastMethod.Sound => "sound",
         Core.Domain.CastMethod.Characters => "characters",
         Core.Domain.CastMethod.Measure => "measure",

@@ -27,7 +27,7 @@ public sealed record BaikaPeriodDocument
     /// Records compare this list by reference, not by its contents, so equal-looking documents with
     /// separate lists are unequal.
     /// </summary>
-    public required IReadOnlyList<(string Element, int Percent)> ElementBalance { get; init; }
+    public required IReadOnlyList<(string Element, int Count)> ElementBalance { get; init; }
 
     public required string FortuneText { get; init; }
     public required string Note { get; init; }

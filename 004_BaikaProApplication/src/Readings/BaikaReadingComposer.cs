@@ -228,7 +228,7 @@ public sealed partial class BaikaReadingComposer
         return new BaikaWangShuaiSection
         {
             MonthBranchLabel = RationaleLabels.Branch(a.MonthBranchNo) + "月",
-            BasisLabel = r.Profile.WangShuaiMonth == WangShuaiMonthMode.Solar ? "節月（二十四節気）" : "旧暦月",
+            BasisLabel = r.Profile.WangShuaiMonth == WangShuaiMonthMode.SolarTerm ? "節月（二十四節気）" : "旧暦月",
             TiStateLabel = RationaleLabels.WangShuaiLabel(a.Ti.WangShuai),
             TiStateText = text.FindWangShuai(stateKey) ?? "",
             Rows = AllRoles(a).Select(role => new BaikaRoleRow(

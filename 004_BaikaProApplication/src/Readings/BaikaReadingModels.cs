@@ -5,7 +5,6 @@
  */
 using BaikaPro.Core.Domain;
 using BaikaPro.Text;
-using FortuneKit.Application;
 
 namespace BaikaPro.Application.Readings;
 

@@ -10,7 +10,7 @@ namespace BaikaPro.Application.Readings;
 
 public sealed record ReadingSubject(
     string DisplayName,
-    string CustomerId,
+    string? CustomerId = null,
     DateOnly? BirthDate = null,
     Gender Gender = Gender.Unknown);
 

@@ -54,8 +54,8 @@ public static class BaikaTextKeys
     {
         TrigramRoleKind.Ti => RoleTi,
         TrigramRoleKind.Yong => RoleYong,
-        TrigramRoleKind.MutualLower or TrigramRoleKind.MutualUpper => RoleHu,
-        TrigramRoleKind.ChangedLower or TrigramRoleKind.ChangedUpper => RoleBian,
+        TrigramRoleKind.TiHu or TrigramRoleKind.YongHu => RoleHu,
+        TrigramRoleKind.ChangedTi or TrigramRoleKind.ChangedYong => RoleBian,
         _ => throw new ArgumentOutOfRangeException(nameof(kind)),
     };
 }

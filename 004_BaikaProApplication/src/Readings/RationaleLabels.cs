@@ -24,10 +24,10 @@ public static class RationaleLabels
         CastMethod.Time => "時間起卦",
         CastMethod.Number2 => "数字起卦（2数）",
         CastMethod.Number3 => "数字起卦（3数）",
-        CastMethod.Thing => "物数起卦",
+        CastMethod.ObjectCount => "物数起卦",
         CastMethod.Sound => "声音起卦",
-        CastMethod.Letters => "字数起卦",
-        CastMethod.Dimension => "尺寸起卦",
+        CastMethod.Characters => "字数起卦",
+        CastMethod.Measure => "尺寸起卦",
         CastMethod.Direction => "方位起卦",
         CastMethod.Manual => "手動起卦",
         CastMethod.Random => "乱数起卦",
@@ -40,10 +40,10 @@ public static class RationaleLabels
     /// <summary>判定補助の意味を短く返す。断定表現は避ける。</summary>
     public static string RelationMeaning(TiYongRelation r) => r switch
     {
-        TiYongRelation.YongGeTi => "用が体を生ずる（支えを得やすい）",
-        TiYongRelation.YongHeTi => "体と用が同じ五行（調和しやすい）",
+        TiYongRelation.YongShengTi => "用が体を生ずる（支えを得やすい）",
+        TiYongRelation.BiHe => "体と用が同じ五行（調和しやすい）",
         TiYongRelation.TiKeYong => "体が用を剋す（成るが遅い）",
-        TiYongRelation.TiGeYong => "体が用を生ずる（力が外へ流れやすい）",
+        TiYongRelation.TiShengYong => "体が用を生ずる（力が外へ流れやすい）",
         TiYongRelation.YongKeTi => "用が体を剋す（負荷を感じやすい）",
         _ => FiveElementRules.ToJa(r)
     };
@@ -62,8 +62,8 @@ public static class RationaleLabels
     {
         TrigramRoleKind.Ti => "体",
         TrigramRoleKind.Yong => "用",
-        TrigramRoleKind.MutualTi => "体互",
-        TrigramRoleKind.MutualYong => "用互",
+        TrigramRoleKind.TiHu => "体互",
+        TrigramRoleKind.YongHu => "用互",
         TrigramRoleKind.ChangedTi => "変卦の体側",
         TrigramRoleKind.ChangedYong => "変卦の用側",
         _ => "経卦"

@@ -9,7 +9,7 @@ namespace BaikaPro.Application.Readings;
 public static class ReadingTextSections
 {
     /// <summary>【見出し】を含む行を区切りとして、出現順に見出しと本文を返す。最初の見出しより前の本文は返さない。</summary>
-    public static IEnumerable<(string Title, string Body)> Split(string text)
+    public static IEnumerable<(string Heading, string Body)> Split(string text)
     {
         // Turns CRLF into LF so that heading titles and bodies do not keep a trailing \r.
         var lines = text.Replace("\r\n", "\n", StringComparison.Ordinal).Split('\n');
