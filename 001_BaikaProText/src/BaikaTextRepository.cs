@@ -255,6 +255,16 @@ public sealed class BaikaTextRepository
         new("year", "TiKeYong", "努力が成果につながる年が多い時期ですが、手間がかかるため計画的に進めます。"),
         new("year", "TiShengYong", "力や費用の持ち出しが多くなりやすい時期です。引き受ける範囲を絞ると消耗を防げます。"),
         new("year", "YongKeTi", "外からの負担を受けやすい時期です。大きな勝負は避け、守りを固めて過ごします。"),
+        new("month", "YongShengTi", "周囲の助けを得やすい月です。新しい話や誘いには前向きに応じてみるとよいでしょう。"),
+        new("month", "BiHe", "落ち着いて過ごしやすい月です。日々の務めを丁寧に重ねると流れが整います。"),
+        new("month", "TiKeYong", "手を掛けた分だけ形になる月です。段取りを決めて一つずつ片づけていきます。"),
+        new("month", "TiShengYong", "力や出費が外へ流れやすい月です。予定を詰め込みすぎず、余力を残して進めます。"),
+        new("month", "YongKeTi", "外からの負担を受けやすい月です。無理な約束は控え、体調と足元を守ります。"),
+        new("day", "YongShengTi", "人の助けや良い知らせを得やすい日です。頼み事や相談に向いています。"),
+        new("day", "BiHe", "穏やかに過ごしやすい日です。いつもの手順を丁寧に守ると安心です。"),
+        new("day", "TiKeYong", "手間はかかっても自分の手で進められる日です。後回しの用事を片づけるのに向いています。"),
+        new("day", "TiShengYong", "気力や出費が出ていきやすい日です。引き受ける用事を絞り、早めに休みます。"),
+        new("day", "YongKeTi", "外からの圧を受けやすい日です。大事な決定は急がず、落ち着いて過ごします。"),
     }.ToDictionary(e => (e.Period, e.Relation));
 
     private static readonly IReadOnlyDictionary<(string, string), ExternalEntry> Externals = new ExternalEntry[]

@@ -23,7 +23,7 @@ public sealed record BaikaDiffReport(
     IReadOnlyList<BaikaCastHistoryEntry> Considered,
     IReadOnlyList<BaikaDiffStep> ChangedSteps,
     int UnchangedPairs,
-    BaikaDiffStep Overall);
+    BaikaDiffStep? Overall);
 
 public static class BaikaDiffBuilder
 {

@@ -14,7 +14,7 @@ public sealed record BaikaMonthlyDeepMonth(
     string WangShuaiLine,
     string Balance,
     string FortuneText,
-    string LibraryTitle,
-    string LibraryBody,
-    string ThemeTitle,
-    string ThemeBody);
+    string? LibraryTitle,
+    string? LibraryBody,
+    string? ThemeTitle,
+    string? ThemeBody);

@@ -10,9 +10,9 @@ public sealed record PrepSheetAppointmentInput(
     string Theme,
     string Status,
     string Memo,
-    string LifeSummary,
-    BaikaCockpitSnapshot Snapshot,
-    string LastReadingSummary,
-    string LastCockpitNoteSummary,
+    string? LifeSummary,
+    BaikaCockpitSnapshot? Snapshot,
+    string? LastReadingSummary,
+    string? LastCockpitNoteSummary,
     IReadOnlyList<PrepSheetChange> RecentChanges,
     string? UnmatchedReason = null);

@@ -12,7 +12,7 @@ public sealed record BaikaHexagramSection
     public required BaikaHexagramView Changed { get; init; }
     public required string OppositeName { get; init; }
     public required string InvertedName { get; init; }
-    public required string PureMutualNote { get; init; }
+    public required string? PureMutualNote { get; init; }
 }
 
 /// <summary>

@@ -47,7 +47,7 @@ public class TextRepositoryTests
         Assert.Null(Text.FindTrigramRole("乾", "TiHu"));
         Assert.Null(Text.FindTiYongTheme("YongShengTi", "decision"));
         Assert.Null(Text.FindHuHen("bian", "BiHe"));
-        Assert.Null(Text.FindFortune("month", "BiHe"));
+        Assert.Null(Text.FindFortune("week", "BiHe"));
         Assert.Null(Text.FindWangShuai("旺"));
         Assert.Null(Text.FindExternalKind("*"));
         Assert.Null(Text.FindExternalRelation("方応"));
