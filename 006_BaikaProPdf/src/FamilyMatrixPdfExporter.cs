@@ -45,14 +45,14 @@ public sealed class FamilyMatrixPdfExporter : IFamilyMatrixPdfExporter
     {
         // No document is produced and the request is not read: the path is empty and the byte
         // length and counts are zero, so callers must rely on the message rather than open a file;
-        // generatedAt carries the local offset of DateTimeOffset.Now.
+        // CreatedAt carries the local offset of DateTimeOffset.Now.
         return new FamilyMatrixPdfResult(
-            outputPath: string.Empty,
-            byteLength: 0L,
-            memberCount: 0,
-            pairCount: 0,
-            generatedAt: DateTimeOffset.Now,
-            message: BaikaProTools.PremiumOnlyMessage("家族相性マトリクスPDF"));
+            OutputPath: string.Empty,
+            BytesWritten: 0L,
+            PageCount: 0,
+            PairCount: 0,
+            CreatedAt: DateTimeOffset.Now,
+            Message: BaikaProTools.PremiumOnlyMessage("家族相性マトリクスPDF"));
     }
     /// <summary>表紙（見出し・対象者一覧・本書について・作成日）。</summary>
     private static void AddCoverPage(

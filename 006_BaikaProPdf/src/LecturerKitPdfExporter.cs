@@ -55,7 +55,7 @@ public sealed class LecturerKitPdfExporter : ILecturerKitPdfExporter
                 });
                 PdfReportComponents.AddKeyValueRow(table, c, "教材ラベル", request.MaterialLabel);
                 PdfReportComponents.AddKeyValueRow(table, c, "穴埋めレベル",
-                    levelLabel + (request.Level == LecturerKitLevel.Easy ? "（上卦・下卦の先天数と動爻のみ伏せる）" : "（起点の3項目に加え、年月日時の数・三卦・体用を伏せる）"));
+                    levelLabel + (request.Level == LecturerKitLevel.Beginner ? "（上卦・下卦の先天数と動爻のみ伏せる）" : "（起点の3項目に加え、年月日時の数・三卦・体用を伏せる）"));
                 PdfReportComponents.AddKeyValueRow(table, c, "穴埋め箇所数", $"{maskedCount}箇所");
                 PdfReportComponents.AddKeyValueRow(table, c, "流派", request.RulesetLabel);
                 // The creation date comes from the local clock at render time, not from
