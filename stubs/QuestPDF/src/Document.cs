@@ -119,7 +119,7 @@ public static class GenerateExtensions
         SKSurface? surface = null;
         ((Document)document).Render((w, h) =>
         {
-            surface = SKSurface.Create(new SKImageInfo((int)Math.Ceiling(w * scale), (int)Math.Ceiling(h * scale)));
+            surface = SKSurface.Create(new SKImageInfo((int)Math.Round(w * scale), (int)Math.Round(h * scale)));
             surface.Canvas.Clear(SKColors.White);
             surface.Canvas.Scale(scale);
             return surface.Canvas;

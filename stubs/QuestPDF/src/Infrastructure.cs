@@ -90,8 +90,13 @@ public static class FontManager
     {
         if (Registered.TryGetValue(key.Item1, out var list) && list.Count > 0)
             lock (list) return list.MinBy(f => Math.Abs(f.FontWeight - key.Item2))!;
-        return SKFontManager.Default.MatchFamily(key.Item1, new SKFontStyle((SKFontStyleWeight)key.Item2, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright))
-            ?? SKTypeface.Default;
+        var style = new SKFontStyle((SKFontStyleWeight)key.Item2, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
+        var face = SKFontManager.Default.MatchFamily(key.Item1, style);
+        // A family that is not installed falls back to a system font with Japanese glyphs, so that
+        // Latin letters and digits match the kanji beside them.
+        if (face is null || !string.Equals(face.FamilyName, key.Item1, StringComparison.OrdinalIgnoreCase))
+            face = SKFontManager.Default.MatchCharacter(null, style, ["ja"], '字') ?? face;
+        return face ?? SKTypeface.Default;
     });
 
     /// <summary>The typeface that draws <paramref name="codepoint"/>: <paramref name="primary"/> when it has

@@ -139,6 +139,27 @@ internal sealed class TextElement : Box
         return new Plan(full ? Fit.Full : Fit.Partial, width, y);
     }
 
+    /// <summary>The glyphs of <paramref name="text"/> together with the text itself, so that a PDF
+    /// reader copies the characters written (not another character that shares a glyph).</summary>
+    private static SKTextBlob Blob(string text, SKFont font)
+    {
+        var glyphs = font.GetGlyphs(text);
+        var utf8 = System.Text.Encoding.UTF8.GetBytes(text);
+        var clusters = new uint[glyphs.Length];
+        var (k, offset) = (0, 0);
+        foreach (var rune in text.EnumerateRunes())
+        {
+            if (k < clusters.Length) clusters[k++] = (uint)offset;
+            offset += rune.Utf8SequenceLength;
+        }
+        using var builder = new SKTextBlobBuilder();
+        var run = builder.AllocateTextRun(font, glyphs.Length, 0, 0, utf8.Length, null);
+        run.SetGlyphs(glyphs);
+        run.SetText(utf8);
+        run.SetClusters(clusters);
+        return builder.Build()!;
+    }
+
     private static void DrawLine(RenderContext ctx, Line line, float top)
     {
         float x = 0;
@@ -156,8 +177,9 @@ internal sealed class TextElement : Box
                 runW += line.Glyphs[j].W;
             }
             paint.Color = g.Color;
-            ctx.Canvas.DrawText(run.ToString(), x, top + line.Baseline, SKTextAlign.Left, g.Font, paint);
-            if (g.Bold) ctx.Canvas.DrawText(run.ToString(), x + g.Font.Size / 32, top + line.Baseline, SKTextAlign.Left, g.Font, paint);
+            using var blob = Blob(run.ToString(), g.Font);
+            ctx.Canvas.DrawText(blob, x, top + line.Baseline, paint);
+            if (g.Bold) ctx.Canvas.DrawText(blob, x + g.Font.Size / 32, top + line.Baseline, paint);
             x += runW;
             i = j;
         }
