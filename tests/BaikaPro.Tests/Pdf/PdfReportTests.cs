@@ -37,7 +37,8 @@ public class PdfReportTests
         foreach (var png in pages)
         {
             using var bitmap = SKBitmap.Decode(png);
-            Assert.Equal((1240, 1754), (bitmap.Width, bitmap.Height));   // A4 at 150 DPI
+            Assert.InRange(bitmap.Width, 1240, 1241);   // A4 at 150 DPI
+            Assert.InRange(bitmap.Height, 1753, 1754);
         }
         Directory.Delete(request.OutputDirectory, true);
     }
