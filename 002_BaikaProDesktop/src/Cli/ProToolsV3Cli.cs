@@ -518,15 +518,15 @@ internal static class ProToolsV3Cli
         string size = OptionOr(Arg(args, "--size"), "square");
         string color = OptionOr(Arg(args, "--color"), "white");
         // The value all expands to every template kind. Otherwise the number or alias selects one,
-        // and any unknown value gives Bagua.
+        // and any unknown value gives TodayCast.
         var templates = template == "all"
             ? Enum.GetValues<SnsCardTemplateKind>().ToList()
-            : new List<SnsCardTemplateKind> { template switch { "2" or "tiyong" or "ti-yong" => SnsCardTemplateKind.TiYong, "3" or "trigram" or "bagua" => SnsCardTemplateKind.Trigram, _ => SnsCardTemplateKind.Bagua } };
+            : new List<SnsCardTemplateKind> { template switch { "2" or "tiyong" or "ti-yong" => SnsCardTemplateKind.TiYong, "3" or "trigram" or "bagua" => SnsCardTemplateKind.TrigramImage, _ => SnsCardTemplateKind.TodayCast } };
         // all gives every size; portrait, tate or 縦長 give the vertical size, and anything else
         // gives square.
         var sizes = size == "all"
             ? Enum.GetValues<SnsCardSizeKind>().ToList()
-            : new List<SnsCardSizeKind> { size is "portrait" or "tate" or "縦長" ? SnsCardSizeKind.VerticalAlmond : SnsCardSizeKind.Square };
+            : new List<SnsCardSizeKind> { size is "portrait" or "tate" or "縦長" ? SnsCardSizeKind.Portrait : SnsCardSizeKind.Square };
         // all gives every theme; sumi or kinari aliases pick those themes, and anything else gives
         // white.
         var colors = color == "all"
@@ -582,11 +582,11 @@ internal static class ProToolsV3Cli
         string dir = PrepareOutput(outputDirectory);
         // Only rtf or word select RTF; anything else, including no option, gives plain text.
         TextReportFormat format = (Arg(args, "--format") ?? "").Trim().ToLowerInvariant() is "rtf" or "word"
-            ? TextReportFormat.Rtf : TextReportFormat.PlainText;
+            ? TextReportFormat.Rtf : TextReportFormat.Txt;
         BaikaReadingDocument document = ComposeDocument(provider, args);
         // Builds a detailed PDF request only to take its summary lines, which go into the text or
         // RTF report.
-        IReadOnlyList<ReadingLineDto> summary = BaikaPdfRequestFactory.FromReading(document, document.SubjectKey, ReportExportKind.Detailed, dir).SummaryLines;
+        IReadOnlyList<ReadingLineDto> summary = BaikaPdfRequestFactory.FromReading(document, document.SubjectKey, ReportExportKind.Detailed, dir, null).SummaryLines;
         PractitionerProfile professional = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         TextReportExportResult result = provider.GetRequiredService<ITextReportExporter>().Export(new TextReportExportRequest(
             document.Subject.DisplayName, "梅花心易鑑定", document.Cast.ProfileDisplayName,

@@ -43,9 +43,9 @@ public static class SnsCardElementBuilder
 
         FrameworkElement content = request.Template switch
         {
-            SnsCardTemplateKind.TodayCastCard => BuildTodayCast(BaikaSnsContentBuilder.BuildTodayCast(composer, request.Ruleset, request.Date), foreground, muted, width, height, pad),
-            SnsCardTemplateKind.TiYongCard => BuildTiYong(BaikaSnsContentBuilder.BuildTiYong(composer, request.Ruleset, request.Date), foreground, muted, width, height, pad),
-            SnsCardTemplateKind.TrigramImageCard => BuildTrigram(BaikaSnsContentBuilder.BuildTrigramImage(composer, master, request.Ruleset, request.Date), foreground, muted, width, height, pad),
+            SnsCardTemplateKind.TodayCast => BuildTodayCast(BaikaSnsContentBuilder.BuildTodayCast(composer, request.Ruleset, request.Date), foreground, muted, width, height, pad),
+            SnsCardTemplateKind.TiYong => BuildTiYong(BaikaSnsContentBuilder.BuildTiYong(composer, request.Ruleset, request.Date), foreground, muted, width, height, pad),
+            SnsCardTemplateKind.TrigramImage => BuildTrigram(BaikaSnsContentBuilder.BuildTrigramImage(composer, master, request.Ruleset, request.Date), foreground, muted, width, height, pad),
             _ => new StackPanel()
         };
 
@@ -75,8 +75,8 @@ public static class SnsCardElementBuilder
     /// </summary>
     private static (Brush Background, Brush Foreground, Brush Muted) ThemeColors(SnsCardColorThemeKind theme) => theme switch
     {
-        SnsCardColorThemeKind.DarkMinimal => (Brush(28, 27, 31), Brushes.White, Brush(201, 196, 200)),
-        SnsCardColorThemeKind.WarmKonami => (Brush(243, 235, 221), Brush(42, 30, 12), Brush(124, 107, 79)),
+        SnsCardColorThemeKind.Sumi => (Brush(28, 27, 31), Brushes.White, Brush(201, 196, 200)),
+        SnsCardColorThemeKind.Kinari => (Brush(243, 235, 221), Brush(42, 30, 12), Brush(124, 107, 79)),
         _ => (Brushes.White, Brush(31, 36, 48), Brush(107, 114, 128))
     };
 

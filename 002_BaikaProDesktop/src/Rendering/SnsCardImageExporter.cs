@@ -75,9 +75,9 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
     }
 
     /// <summary>
-    /// Any size other than Story gives a 1080 × 1080 square.
+    /// Any size other than Portrait gives a 1080 × 1080 square.
     /// </summary>
-    private static (int Width, int Height) SizeOf(SnsCardSizeKind size) => size == SnsCardSizeKind.Story
+    private static (int Width, int Height) SizeOf(SnsCardSizeKind size) => size == SnsCardSizeKind.Portrait
         ? (1080, 1920)
         : (1080, 1080);
 
