@@ -309,7 +309,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// 常に現在時刻で立て直すので、何度押しても新しい時刻で立つ。
     /// </summary>
     [RelayCommand]
-    private void CastNow()
+    private async Task CastNow()
     {
         // 筮法を既定に戻し、「今」をオンにする（その瞬間の時刻で立てる）。
         _suppressRecompute = true;
@@ -330,13 +330,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         if (request is null) { StatusMessage = err; return; }
         try
         {
-            // Unlike ExecuteReadingAsync, this composes synchronously on the calling thread and
-            // blocks on the save below.
+            // Unlike ExecuteReadingAsync, this composes synchronously on the calling thread; like
+            // it, it awaits the save below, so the UI thread is never blocked on it.
             var document = _readingComposer.Compose(request);
             ApplyDocument(document, request);
             RecordCastHistory(document);
             // 鑑定記録にも残す
-            try { SaveReadingSessionAsync(request).GetAwaiter().GetResult(); }
+            try { await SaveReadingSessionAsync(request); }
             catch { /* 記録保存の失敗は計算に響かせない */ }
             StatusMessage = "今この瞬間の卦を立てました。";
             SelectedScreen = AppScreen.Chart;

@@ -43,7 +43,8 @@ public sealed class ShellHost : IDisposable, IConfirmationDialog, ISaveLocationP
     public string InData(string file) => Path.Combine(Dir, file);
 
     /// <param name="llamaServer">Server and port; null keeps the app's default path, absent here.</param>
-    public ShellHost((string Executable, int Port)? llamaServer = null)
+    /// <param name="customers">Wraps the SQLite customer repository; null uses it as it is.</param>
+    public ShellHost((string Executable, int Port)? llamaServer = null, Func<ICustomerRepository, ICustomerRepository>? customers = null)
     {
         Environment.SetEnvironmentVariable("BAIKA_PRO_DATA_DIR", Dir);
         var model = InData(Path.Combine("models", "baika-assistant.gguf"));
@@ -94,7 +95,8 @@ public sealed class ShellHost : IDisposable, IConfirmationDialog, ISaveLocationP
         services.AddSingleton<IApplicationBackupService>(sp => new EncryptedBackupService(
             sp.GetRequiredService<SqliteDataOptions>().DatabasePath, new BackupFormat("BAIKA_BACKUP_V1", "BaikaPro/Backup/V1")));
         services.AddSingleton<ISqliteConnectionFactory, SqliteConnectionFactory>();
-        services.AddSingleton<ICustomerRepository, SqliteCustomerRepository>();
+        services.AddSingleton<SqliteCustomerRepository>();
+        services.AddSingleton(sp => (customers ?? (r => r))(sp.GetRequiredService<SqliteCustomerRepository>()));
         services.AddSingleton<IPracticeRepository, global::FortuneKit.Data.Practice.SqlitePracticeRepository>();
         foreach (var useCase in new[]
         {

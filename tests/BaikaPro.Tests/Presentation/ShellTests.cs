@@ -4,6 +4,7 @@
  * with and without the llama-server stand-in, and the licence and trial limits. Most tests set
  * IsActivated, the hook the program's own self-test uses, and the sample intake of that self-test.
  */
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -75,6 +76,48 @@ public sealed class ShellTests : IDisposable
         Assert.True(shell.IntakeUseNow);
         Assert.Equal(3, shell.Presenter!.HexagramCards.Count);
         Assert.True(shell.Presenter.RationaleSteps.Count >= 10);
+    }
+
+    /// <summary>A repository whose session save really waits before it writes.</summary>
+    private sealed class SlowSessionSaves(ICustomerRepository inner) : ICustomerRepository
+    {
+        public Task InitializeAsync(CancellationToken c = default) => inner.InitializeAsync(c);
+        public Task<IReadOnlyList<CustomerListItemDto>> SearchAsync(CustomerSearchQuery q, CancellationToken c = default) => inner.SearchAsync(q, c);
+        public Task<CustomerListItemDto> CreateAsync(CreateCustomerRequest r, CancellationToken c = default) => inner.CreateAsync(r, c);
+        public Task UpdateAsync(string id, CreateCustomerRequest r, CancellationToken c = default) => inner.UpdateAsync(id, r, c);
+        public Task DeleteAsync(string id, CancellationToken c = default) => inner.DeleteAsync(id, c);
+        public Task<IReadOnlyList<ReadingSessionDto>> ListReadingSessionsAsync(string id, int limit, CancellationToken c = default) => inner.ListReadingSessionsAsync(id, limit, c);
+        public async Task<ReadingSessionDto> CreateReadingSessionAsync(CreateReadingSessionRequest r, CancellationToken c = default)
+        {
+            await Task.Yield();
+            return await inner.CreateReadingSessionAsync(r, c);
+        }
+    }
+
+    /// <summary>One thread that runs what is posted to it in order, as the WPF dispatcher does.</summary>
+    private sealed class UiThread : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> _queue = new();
+        public UiThread() => new Thread(() => { SetSynchronizationContext(this); foreach (var run in _queue.GetConsumingEnumerable()) run(); }) { IsBackground = true }.Start();
+        public override void Post(SendOrPostCallback d, object? state) => _queue.Add(() => d(state));
+    }
+
+    [Fact]
+    public void CastNow_WithACustomer_SavesTheSessionWithoutBlockingTheUiThread()
+    {
+        using var host = new ShellHost(customers: inner => new SlowSessionSaves(inner));
+        var shell = Prepared(host);
+        var hanako = Create(shell, "山田 花子", "1985/03/04");
+        var ui = new UiThread();
+        using var idle = new ManualResetEventSlim();
+
+        ui.Post(_ => { shell.CastNowCommand.Execute(null); ui.Post(_ => idle.Set(), null); }, null);
+
+        Assert.True(idle.Wait(TimeSpan.FromSeconds(30)), "the UI thread stays blocked");
+        Assert.Equal("今この瞬間の卦を立てました。", shell.StatusMessage);
+        shell.SelectedCustomer = null;
+        shell.SelectedCustomer = hanako;
+        Assert.Single(shell.ReadingHistory);
     }
 
     [Fact]
