@@ -226,7 +226,7 @@ public static class BaikaDeepReadingSelector
         {
             (Core.Domain.TrigramRoleKind.TiHu, analysis.TiHu.RelationToTi),
             (Core.Domain.TrigramRoleKind.YongHu, analysis.YongHu.RelationToTi),
-            (Core.Domain.TrigramRoleKind.ChangedTi, analysis.ChangedYong.RelationToTi),
+            (Core.Domain.TrigramRoleKind.ChangedTi, analysis.ChangedTi.RelationToTi),
             (Core.Domain.TrigramRoleKind.ChangedYong, analysis.ChangedYong.RelationToTi),
         })
         {

@@ -49,6 +49,18 @@ public class ReadingTests
     }
 
     [Fact]
+    public void Deep_reading_paths_look_up_each_changed_role_by_its_own_relation()
+    {
+        // 火地晋 moving 5 → 天地否: the changed 体 坤 is 比和 with 体 坤, the changed 用 乾 is 体生用.
+        var input = new CastInput(CastMethod.Number2, new DateTimeOffset(new DateTime(2026, 7, 20, 10, 10, 0), CastInput.JstOffset), [3, 8]);
+        var reading = App.Composer.Compose(new BaikaReadingRequest(App.Subject, "転職", input, App.Standard)).Reading;
+
+        var keys = BaikaDeepReadingSelector.HuHenPathEntries(reading).Select(e => e.Key).ToList();
+        Assert.Contains("hp-chti-bihe", keys);
+        Assert.Contains("hp-chyong-tishengyong", keys);
+    }
+
+    [Fact]
     public void Life_with_unknown_time_is_cast_at_noon_and_the_periods_count_against_its_ti()
     {
         var life = App.Composer.ComposeLife(App.Subject, new DateTime(1985, 6, 15, 9, 30, 0), false, App.Standard);
