@@ -122,11 +122,14 @@ public static class BaikaLecturerKitContentBuilder
     {
         // PickFour walks from the correct answer's index in steps of 3, wrapping around the list.
         // Adding twice the count keeps the index non-negative when IndexOf returns -1. For
-        // example, with 8 candidates and idx 2 it picks indices 5, 0 and 3.
+        // example, with 8 candidates and idx 2 it picks indices 5, 0 and 3. When the count is a
+        // multiple of 3 the steps come back to the start after count / 3 of them, so each round
+        // moves on by one more: with 6 candidates and idx 0 it picks indices 3, 1 and 4.
         var idx = candidates.ToList().IndexOf(correct);
+        var round = candidates.Count % 3 == 0 ? candidates.Count / 3 : candidates.Count;
         var result = new List<string> { correct };
         for (var k = 1; result.Count < 4 && k < candidates.Count * 2; k++)
-            result.Add(candidates[(idx + k * 3 + candidates.Count * 2) % candidates.Count]);
+            result.Add(candidates[(idx + k * 3 + k / round + candidates.Count * 2) % candidates.Count]);
         // The result is de-duplicated and then capped at four items.
         return result.Distinct().Take(4).ToList();
     }

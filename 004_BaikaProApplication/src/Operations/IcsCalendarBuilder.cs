@@ -80,12 +80,12 @@ public static class IcsCalendarBuilder
     }
 
     /// <summary>
-    /// 時刻を RFC 5545 形式（<c>yyyyMMddTHHmmss</c>、末尾に <c>Z</c> を付けない）に整形する。
+    /// 時刻をローカル時刻に直し、RFC 5545 形式（<c>yyyyMMddTHHmmss</c>、末尾に <c>Z</c> を付けない）に整形する。
     /// 浮動時刻として表すことで、カレンダーアプリ側のローカル TZ 解釈に委ねる。
     /// </summary>
     private static string FormatLocal(DateTimeOffset dt)
     {
-        return dt.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
+        return dt.LocalDateTime.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
     }
 
     /// <summary>

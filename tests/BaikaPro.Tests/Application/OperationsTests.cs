@@ -69,6 +69,33 @@ public class OperationsTests : IDisposable
     }
 
     [Fact]
+    public void Lecturer_kit_quizzes_offer_four_different_choices_with_one_answer()
+    {
+        var doc = App.Composer.Compose(new BaikaReadingRequest(App.Subject, "転職", CastInput.FromTime(new DateTime(2026, 7, 20, 10, 10, 0)), App.Standard));
+        var kit = BaikaLecturerKitContentBuilder.Build(doc, new EmbeddedBaikaMasterProvider(), LecturerKitLevel.Intermediate);
+
+        // Question 3 picks from the six moving lines.
+        Assert.All(kit.Quiz, q =>
+        {
+            Assert.Equal(4, q.Choices.Select(c => c.Text).Distinct().Count());
+            Assert.Single(q.Choices, c => c.IsCorrect);
+        });
+    }
+
+    [Fact]
+    public void Ics_writes_an_appointment_at_its_local_clock_time_whatever_its_offset()
+    {
+        var local = new DateTime(2026, 7, 20, 10, 0, 0);
+        var offset = TimeZoneInfo.Local.GetUtcOffset(local) == CastInput.JstOffset ? TimeSpan.Zero : CastInput.JstOffset;
+        var at = new DateTimeOffset(local).ToOffset(offset);
+
+        var ics = IcsCalendarBuilder.Build([new AppointmentDto("A-1", "山田花子", at, 10000, "総合鑑定", "予約", "")], new DateOnly(2026, 7, 20), 1);
+
+        Assert.Equal(1, ics.EventCount);
+        Assert.Contains("DTSTART:20260720T100000\r\nDTEND:20260720T110000\r\n", ics.Content);
+    }
+
+    [Fact]
     public void Cast_history_appends_once_reloads_and_feeds_the_diff()
     {
         var path = Path.Combine(_dir, "history.json");
