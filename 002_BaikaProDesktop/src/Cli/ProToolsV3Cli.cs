@@ -439,7 +439,7 @@ internal static class ProToolsV3Cli
                 BaikaSignedText.Period(snapshot.Month, "暦データの範囲外です。"),
                 $"{today:M月d日}　" + BaikaSignedText.Period(snapshot.Day, "暦データの範囲外です。"),
                 events.Where(ev => ev.CustomerId == target.CustomerId).ToList(),
-                filled(template.Greeting), filled(template.Closing), template.Disclaimer, dir, professional, false));
+                filled(template.Greeting), filled(template.Closing), filled(template.Disclaimer), dir, professional, false));
         }
         else
         {
