@@ -12,7 +12,7 @@ using QuestPDF.Infrastructure;
 namespace BaikaPro.Pdf;
 
 /// <summary>
-/// Phase B4: BAIKAの算命ツールのPDF群（目的別択日 / 梅花暦）。
+/// BAIKAの算命ツールのPDF群（目的別択日 / 梅花暦）。
 /// </summary>
 public sealed class BaikaCalendarPdfExporter : IBaikaCalendarPdfExporter
 {
@@ -37,14 +37,14 @@ public sealed class BaikaCalendarPdfExporter : IBaikaCalendarPdfExporter
     /// </summary>
     public BaikaCalendarPdfResult Export(BaikaCalendarPdfRequest request)
     {
-        // Phase B5（2026-05-21）：課金前のため梅花暦PDFは作成しない。
+        // 課金前のため梅花暦PDFは作成しない。
         // 出力直前でエラー結果を返すゲートにしている。
         return new BaikaCalendarPdfResult("", 0, 0, DateTimeOffset.Now,
             BaikaProTools.PremiumOnlyMessage("梅花暦PDF"));
     }
 }
 
-/// <summary>目的別択日レポートPDF（Phase B4）。</summary>
+/// <summary>目的別択日レポートPDF。</summary>
 public sealed class BaikaTakujitsuPdfExporter : IBaikaTakujitsuPdfExporter
 {
     private readonly BaikaToolsData data;
@@ -71,7 +71,7 @@ public sealed class BaikaTakujitsuPdfExporter : IBaikaTakujitsuPdfExporter
     /// </summary>
     public BaikaTakujitsuPdfResult Export(BaikaTakujitsuPdfRequest request)
     {
-        // Phase B5（2026-05-21）：課金前のため目的別択日レポートPDFは作成しない（梅花暦PDFと同様のゲート）。
+        // 課金前のため目的別択日レポートPDFは作成しない（梅花暦PDFと同様のゲート）。
         return new BaikaTakujitsuPdfResult("", 0, 0, 0, DateTimeOffset.Now,
             BaikaProTools.PremiumOnlyMessage("目的別択日レポートPDF"));
     }
