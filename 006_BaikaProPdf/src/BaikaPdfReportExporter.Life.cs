@@ -200,12 +200,12 @@ public sealed partial class BaikaPdfReportExporter
                 var backgroundColor = c.PremiumInnerPages && index % 2 == 1 ? p.Washi : "#FFFFFF";
                 for (var k = 0; k < columns.Length; k++)
                 {
-                    var columnIndex1 = columnIndex[k];
+                    var position = columnIndex[k];
                     // A position past the split values prints empty instead of throwing. For
                     // example, position 10 on a row with eight values gives an empty cell.
-                    var text = columnIndex1 == -1 ? row.Label
-                        : columnIndex1 == -2 ? row.Note
-                        : columnIndex1 < values.Length ? values[columnIndex1] : "";
+                    var text = position == -1 ? row.Label
+                        : position == -2 ? row.Note
+                        : position < values.Length ? values[position] : "";
                     var cell = t.Cell()
                         .Background(backgroundColor)
                         .BorderBottom(0.8f)
@@ -216,7 +216,7 @@ public sealed partial class BaikaPdfReportExporter
                         .FontSize(fontSize);
                     // Only the label column is set in semi-bold, whatever its position in the
                     // column list.
-                    if (columnIndex1 == -1) cell.SemiBold();
+                    if (position == -1) cell.SemiBold();
                 }
                 index++;
             }
