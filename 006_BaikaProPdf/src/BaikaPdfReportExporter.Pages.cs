@@ -49,7 +49,7 @@ public sealed partial class BaikaPdfReportExporter
                 PdfReportComponents.AddHeading(col, c, "五行生剋と互変", "体・用・互・変の五行の生剋と、生助/剋泄のスコア");
                 // Chart position 1 is used for the five-element figure; a placeholder box is shown
                 // when it is missing.
-                FigureBlock(col, r, c, 1, "五行生剋図", 340f);
+                FigureBlock(col, r, c, BaikaPdfContract.ChartTiYongElement, "五行生剋図", 340f);
                 col.Item().PaddingTop(12f).Element(e => FactTable(e, c, Rows(r, BaikaPdfContract.GroupHuHen)));
                 AddNarrativeBlocks(col, c, r.ReadingText, new[] { "互変の読み" });
             });
@@ -131,7 +131,7 @@ public sealed partial class BaikaPdfReportExporter
             {
                 PdfReportComponents.AddHeading(col, c, title, sub);
                 // The three-hexagram figure is drawn above the combined hexagram tables.
-                FigureBlock(col, r, c, 0, "三卦図", 340f);
+                FigureBlock(col, r, c, BaikaPdfContract.ChartThreeHexagram, "三卦図", 340f);
                 col.Item().PaddingTop(12f).Element(e => FactTable(e, c, Rows(r, BaikaPdfContract.GroupHexagram, BaikaPdfContract.GroupHexagramExtra)));
             });
             PdfReportComponents.AddFooter(page, c);
@@ -157,7 +157,7 @@ public sealed partial class BaikaPdfReportExporter
                 else
                     col.Item().PaddingTop(10f).Text("流年のデータはありません（鑑定時に流年を指定すると出力されます）。").FontSize(9.5f).FontColor(c.Palette.SubInk);
                 // Chart position 2 is the twelve-month score chart.
-                FigureBlock(col, r, c, 2, "12か月スコア推移", 440f);
+                FigureBlock(col, r, c, BaikaPdfContract.ChartMonthlySeries, "12か月スコア推移", 440f);
                 // The month table is left out entirely when empty, unlike the year section, which
                 // always prints something.
                 if (months.Count > 0)

@@ -38,7 +38,7 @@ public sealed partial class BaikaPdfReportExporter
                         FactTable(e, c, Rows(r, BaikaPdfContract.GroupHexagram)));
                     // Chart position 0 is the three-hexagram figure, drawn narrower here than on
                     // the detail pages.
-                    FigureBlock(col, r, c, 0, "三卦図", 300f);
+                    FigureBlock(col, r, c, BaikaPdfContract.ChartThreeHexagram, "三卦図", 300f);
                     col.Item().PaddingTop(12f).Element(e =>
                         FactTable(e, c, Rows(r, BaikaPdfContract.GroupTiYong)));
                 });
@@ -85,7 +85,7 @@ public sealed partial class BaikaPdfReportExporter
                     // Rows from both groups are combined in summary-line order, not in the order
                     // the group names are passed.
                     col.Item().PaddingTop(10f).Element(e => FactTable(e, c, Rows(r, BaikaPdfContract.GroupHexagram, BaikaPdfContract.GroupHexagramExtra)));
-                    FigureBlock(col, r, c, 0, "三卦図", 320f);
+                    FigureBlock(col, r, c, BaikaPdfContract.ChartThreeHexagram, "三卦図", 320f);
                 });
                 PdfReportComponents.AddFooter(page, c);
             });
@@ -131,7 +131,7 @@ public sealed partial class BaikaPdfReportExporter
                     PdfReportComponents.AddHeading(col, c, "相性図と体の関係", "お二人の体の五行の関係（5型）");
                     // Uses the fourth chart SVG; when the request has fewer than four charts, a
                     // placeholder box is drawn instead.
-                    FigureBlock(col, r, c, 3, "相性図", 400f);
+                    FigureBlock(col, r, c, BaikaPdfContract.ChartCompatibility, "相性図", 400f);
                     col.Item().PaddingTop(12f).Element(e => FactTable(e, c, Rows(r, BaikaPdfContract.GroupCompatRelation)));
                 });
                 PdfReportComponents.AddFooter(page, c);
