@@ -271,7 +271,7 @@ public sealed class FamilyMatrixPdfExporter : IFamilyMatrixPdfExporter
         ToolsPdfCommon.AddPage(container, c, name, column =>
         {
             FortuneKit.Pdf.PdfReportComponents.AddHeading(column, c, "家族の流年卦一覧",
-                $"{fromYear}年から{12}年間・各人の流年卦と終身卦の体との関係をまとめて確認できる一覧");
+                $"{fromYear}年から{BaikaFamilyMatrixBuilder.TimelineYears}年間・各人の流年卦と終身卦の体との関係をまとめて確認できる一覧");
             // A tighter default line height applies to every cell, so each table cell can hold two
             // short text lines.
             column.Item().PaddingTop(10).DefaultTextStyle(x => x.LineHeight(1.2f)).Table(table =>
@@ -282,13 +282,13 @@ public sealed class FamilyMatrixPdfExporter : IFamilyMatrixPdfExporter
                 table.ColumnsDefinition(cd =>
                 {
                     cd.ConstantColumn(66);
-                    for (var k = 0; k < 12; k++) cd.RelativeColumn();
+                    for (var k = 0; k < BaikaFamilyMatrixBuilder.TimelineYears; k++) cd.RelativeColumn();
                 });
                 table.Header(h =>
                 {
                     h.Cell().Background(p.Navy).Padding(4).Text("お名前")
                         .FontSize(7.8f).SemiBold().FontColor(Colors.White);
-                    for (var k = 0; k < 12; k++)
+                    for (var k = 0; k < BaikaFamilyMatrixBuilder.TimelineYears; k++)
                         h.Cell().Background(p.Navy).Padding(3).AlignCenter()
                             .Text((fromYear + k).ToString()).FontSize(7).FontColor(Colors.White);
                 });
