@@ -3,6 +3,7 @@
  * is built.
  */
 using BaikaPro.Application.Operations;
+using BaikaPro.Core.Domain;
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
@@ -31,5 +32,5 @@ public sealed class BaikaDiffPdfExporter : IBaikaDiffPdfExporter
     /// The cast time is shifted to a fixed +9 hour offset, so 00:30 UTC prints as 9:30, without
     /// zero padding.
     /// </summary>
-    internal static string Jst(BaikaCastHistoryEntry e) => e.CastAt.ToOffset(TimeSpan.FromHours(9)).ToString("yyyy/M/d H:mm");
+    internal static string Jst(BaikaCastHistoryEntry e) => e.CastAt.ToOffset(CastInput.JstOffset).ToString("yyyy/M/d H:mm");
 }
