@@ -189,7 +189,7 @@ public static class BaikaPdfRequestFactory
             // The two parts of each balance pair are run together, and pairs are separated by an
             // ideographic space.
             Line("流年", "五行バランス",
-                string.Join("\u3000", year.ElementBalance.Select(x => $"{x.Item1}{x.Item2}")),
+                string.Join("\u3000", year.ElementBalance.Select(x => $"{x.Element}{x.Count}")),
                 "本・互・変の6経卦");
         }
 
