@@ -8,7 +8,7 @@ using System.Net.Sockets;
 using FortuneKit.Application.Operations;
 using FortuneKit.LocalAi;
 
-namespace BaikaPro.Tests.LocalAi;
+namespace BaikaPro.Tests.FortuneKit;
 
 public sealed class LocalAiTests : IDisposable
 {
