@@ -8,7 +8,7 @@ using BaikaPro.Core.Domain;
 namespace BaikaPro.Core.Services;
 
 /// <summary>
-/// ベース表データへのアクセス抽象(§13.1)。
+/// ベース表データへのアクセス抽象。
 /// </summary>
 public interface IBaikaMasterProvider
 {

@@ -6,7 +6,7 @@ using BaikaPro.Rulesets;
 
 namespace BaikaPro.Core.Services;
 
-/// <summary>時刻からの8本卦導出(§5.1)。</summary>
+/// <summary>時刻からの8本卦導出。</summary>
 public interface ICastCalculator
 {
     CastResult Derive(CastInput input, BaikaProfile profile);

@@ -8,7 +8,7 @@ using BaikaPro.Rulesets;
 namespace BaikaPro.Core.Services;
 
 /// <summary>
-/// 日本時刻の天文暦による変換(§5.2)。
+/// 日本時刻の天文暦による変換。
 /// </summary>
 public interface ILunarConverter
 {
@@ -21,8 +21,8 @@ public interface ILunarConverter
     DateOnly? LunarNewYear(int lunarYear);
     DateTime RisshunAt(int year);
     DateOnly? MonthStart(int lunarYear, int month, bool isLeap);
-    /// <summary>子刻切替(§5.1)後の時刻から時支番号(1子..12亥)。</summary>
+    /// <summary>子刻切替後の時刻から時支番号(1子..12亥)。</summary>
     int HourBranchNo(DateTime jst);
-    /// <summary>正規節月規則(§5.5-2)で判定した月支番号。</summary>
+    /// <summary>正規節月規則で判定した月支番号。</summary>
     int SetsuMonthBranch(DateTime jst);
 }

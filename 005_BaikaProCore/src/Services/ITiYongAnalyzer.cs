@@ -5,7 +5,7 @@ using BaikaPro.Core.Domain;
 
 namespace BaikaPro.Core.Services;
 
-/// <summary>体用成立判定(§8)。</summary>
+/// <summary>体用成立判定。</summary>
 public interface ITiYongAnalyzer
 {
     TiYongAnalysis Analyze(HexagramSet set, int movingLine, int monthBranchNo);

@@ -5,7 +5,7 @@ using BaikaPro.Core.Domain;
 
 namespace BaikaPro.Core.Services;
 
-/// <summary>旺相表参照(§6.2)。旺/相/休/囚/死の原表名のまま返す。</summary>
+/// <summary>旺相表参照。旺/相/休/囚/死の原表名のまま返す。</summary>
 public interface IWangShuaiTable
 {
     WangShuai Of(FiveElement element, int monthBranchNo);

@@ -3,13 +3,13 @@ namespace BaikaPro.Rulesets;
 /// <summary>月支(旺相表判定に用いる月)を切り替える境界。</summary>
 public enum WangShuaiMonthMode
 {
-    /// <summary>節月境界で切替(60色卦を参照する標準=流派司法の正規。細則8-2)。</summary>
+    /// <summary>節月境界で切替(60色卦を参照する標準=流派司法の正規)。</summary>
     SolarTerm,
-    /// <summary>旧暦月境界(h067_U1051_旧暦判定=目安)。</summary>
+    /// <summary>旧暦月境界(旧暦判定=目安)。</summary>
     LunarMonth
 }
 
-/// <summary>旧正月月外の閏月(う月)の月支判定。細則5 第3項。</summary>
+/// <summary>旧正月月外の閏月(う月)の月支判定。</summary>
 public enum LeapMonthMode
 {
     /// <summary>その月(本例 3月卯月)の旺を用いる。</summary>
@@ -18,7 +18,7 @@ public enum LeapMonthMode
     NextMonth
 }
 
-/// <summary>判定プロファイルの区別(請求書 §2.2)。</summary>
+/// <summary>判定プロファイルの区別。</summary>
 public enum JudgementProfileKind
 {
     /// <summary>細則適合の標準判定。</summary>

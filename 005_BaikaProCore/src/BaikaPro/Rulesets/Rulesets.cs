@@ -4,14 +4,14 @@
  */
 namespace BaikaPro.Rulesets;
 
-/// <summary>年の境界(§5.4)。第3版は旧正月月、加賀派は立春組込み(目安=設計書対象外)。</summary>
+/// <summary>年の境界。第3版は旧正月月、加賀派は立春組込み(目安)。</summary>
 public enum YearBoundary
 {
     LunarNewYear,
     Risshun
 }
 
-/// <summary>日切替(§5.1)。標準=23時(子刻切替)。深夜0時切替は比較設定。</summary>
+/// <summary>日切替。標準=23時(子刻切替)。深夜0時切替は比較設定。</summary>
 public enum DayBoundary
 {
     /// <summary>23:00-23:59:59 は日干支・時支とも翌日側(標準)。</summary>
