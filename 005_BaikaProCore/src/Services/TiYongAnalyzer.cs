@@ -57,25 +57,25 @@ public sealed class TiYongAnalyzer : ITiYongAnalyzer
         TrigramRole mutualYongRole = Role(TrigramRoleKind.YongHu, mutualYong);
         TrigramRole changedYongRole = Role(TrigramRoleKind.ChangedYong, changedYong);
 
-        int beShengCount = 0;
-        int beKeCount = 0;
+        int supportCount = 0;
         int drainCount = 0;
+        int controlCount = 0;
         // Only yong, the two mutual roles and the changed yong are counted, and any relation not
-        // named in the cases counts as drain, so the three totals always sum to 4.
+        // named in the cases counts as control, so the three totals always sum to 4.
         foreach (TrigramRole role in new[] { yongRole, mutualTiRole, mutualYongRole, changedYongRole })
         {
             switch (role.RelationToTi)
             {
                 case TiYongRelation.BiHe:
                 case TiYongRelation.YongShengTi:
-                    beShengCount++;
+                    supportCount++;
                     break;
                 case TiYongRelation.TiShengYong:
                 case TiYongRelation.YongKeTi:
-                    beKeCount++;
+                    drainCount++;
                     break;
                 default:
-                    drainCount++;
+                    controlCount++;
                     break;
             }
         }
@@ -88,9 +88,9 @@ public sealed class TiYongAnalyzer : ITiYongAnalyzer
             mutualYongRole,
             Role(TrigramRoleKind.ChangedTi, changedTi),
             changedYongRole,
-            beShengCount,
-            beKeCount,
+            supportCount,
             drainCount,
+            controlCount,
             monthBranchNo);
     }
 }
