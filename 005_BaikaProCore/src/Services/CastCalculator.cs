@@ -55,8 +55,8 @@ public sealed class CastCalculator : ICastCalculator
         // Under SolarTerm the value comes from the converter for the actual date. Otherwise it is
         // (monthNo + 1) mod 12, kept non-negative: month 1 gives 2, month 11 gives 0, and a leap
         // month 12 moved to 13 gives 2.
-        var sekki = profile.WangShuaiMonth == WangShuaiMonthMode.SolarTerm ? _lunar.SetsuMonthBranch(jst) : ((monthNo + 1) % 12 + 12) % 12;
-        return new CastResult(input, lunar, derivation, set, sekki);
+        var wangShuaiMonthBranchNo = profile.WangShuaiMonth == WangShuaiMonthMode.SolarTerm ? _lunar.SetsuMonthBranch(jst) : ((monthNo + 1) % 12 + 12) % 12;
+        return new CastResult(input, lunar, derivation, set, wangShuaiMonthBranchNo);
     }
 
     private static CastDerivation Time(LunarDateInfo lunar, int monthNo)
@@ -95,11 +95,11 @@ public sealed class CastCalculator : ICastCalculator
         var n = RequireNumbers(input, count, count == 2 ? "数字起卦（2数）" : "数字起卦（3数）");
         // The sum of all count numbers feeds only the moving line. Upper and lower use the first
         // and second numbers alone, so a third number affects only the moving line.
-        var upperSum = n.Take(count).Sum();
+        var numberSum = n.Take(count).Sum();
         // The hour branch joins the moving sum only when requested. Example: 5 and 9 with hour 3
         // give upper 5, lower 1 and moving 17 mod 6 = 5.
         var hourNo = input.IncludeHourBranch ? lunar.HourBranchNo : 0;
-        var movingSum = upperSum + hourNo;
+        var movingSum = numberSum + hourNo;
         var numText = string.Join("+", n.Take(count));
         var hourText = input.IncludeHourBranch ? $"+時支{hourNo}" : "";
         var notes = input.IncludeHourBranch ? new[] { "時支を動爻に加算" } : new[] { "時支は加算しない（既定）" };
