@@ -39,7 +39,7 @@ public static class TimingAdvisor
         Trigram8 yongTrigram = analysis.TiYong.YongTrigram;
         FiveElement generatorElement = Generator(tiTrigram.Element);
 
-        List<int> laterDigits = new List<int>
+        List<int> numberHints = new List<int>
         {
             tiTrigram.XiantianNo,
             yongTrigram.XiantianNo,
@@ -52,7 +52,7 @@ public static class TimingAdvisor
             tiTrigram.Element,
             Branches(generatorElement),
             Branches(tiTrigram.Element),
-            laterDigits,
+            numberHints,
             derivation.MovingLine);
     }
 }
