@@ -1,5 +1,3 @@
-using BaikaPro.Core.Domain;
-
 namespace BaikaPro.Core.Domain;
 
 /// <summary>

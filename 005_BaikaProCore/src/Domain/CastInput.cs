@@ -2,8 +2,6 @@
  * Stores a cast's inputs with the moment as an offset time; Jst converts it back to Japan
  * wall-clock time, and the factories wrap a JST wall-clock value for Time or Random casts.
  */
-using BaikaPro.Core.Domain;
-
 namespace BaikaPro.Core.Domain;
 
 /// <summary>
