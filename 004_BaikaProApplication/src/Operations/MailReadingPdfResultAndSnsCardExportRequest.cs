@@ -1,6 +1,6 @@
 using BaikaPro.Core;
 using BaikaPro.Rulesets;
-using PBase = FortuneKit.Application.Operations.PractitionerProfile;
+using FortuneKit.Application.Operations;
 
 namespace BaikaPro.Application.Operations;
 
@@ -24,5 +24,5 @@ public sealed record SnsCardExportRequest(
     DateOnly Date,
     SnsCardSizeKind Size,
     SnsCardColorThemeKind ColorTheme,
-    PBase Practitioner,
+    PractitionerProfile Practitioner,
     string OutputDirectory);
