@@ -23,9 +23,6 @@ public sealed record BaikaCompatibilityThemeScore(
 
 /// <summary>
 /// 相性診断のドキュメント。
-/// 要件定義書2.0 第5.2章 (Phase 1) の「既存 BaikaCompatibilityDocument を
-/// PersonALifeProfile / PersonBLifeProfile / RelationProfile で構成し直す」を
-/// 段階的に進めるため、本フェーズでは既存フィールドを保ったまま
 /// 二者プロフィール参照 (<see cref="BaikaCompatibilitySubject"/>, <see cref="SubjectKey"/>) を
 /// 補足情報として公開する。
 /// </summary>

@@ -7,13 +7,13 @@ namespace BaikaPro.Application.Operations;
 
 public static class BaikaPremiumChapters
 {
-    /// <summary>体用カーブ折れ線図（要件定義書9.1）の完成ドキュメント上の安定キー。</summary>
+    /// <summary>体用カーブ折れ線図の完成ドキュメント上の安定キー。</summary>
     public const string KeyLifeCurve = "life-curve";
 
-    /// <summary>完全・永久命式の解説（要件定義書9.2）の章キー。</summary>
+    /// <summary>完全・永久命式の解説の章キー。</summary>
     public const string KeyCompleteGuide = "complete-guide";
 
-    /// <summary>領域別読み（要件定義書9.3）の章キー。</summary>
+    /// <summary>領域別読みの章キー。</summary>
     public const string KeyDomainReading = "domain-reading";
 
     /// <summary>
@@ -35,6 +35,6 @@ public static class BaikaPremiumChapters
     /// </summary>
     public const string PremiumOnlyMessage = "この章はプロプレミアム版限定の機能です。プロプレミアム版でご利用いただけます。";
 
-    /// <summary>図キャプション（要件定義書9.1.39・文言 II 文面案採用）。</summary>
+    /// <summary>図キャプション。</summary>
     public const string CurveCaption = "折れ線は、各年の流年卦（本卦・互卦・変卦の6経卦）のうち終身卦の体を生助する数から剋泄する数を引いた「差引」で、本ソフト独自の指標です。下の帯は、終身卦の体から見た流年卦の体の関係（体用5型）を年ごとに示します。吉凶や将来を断定するものではありません。";
 }

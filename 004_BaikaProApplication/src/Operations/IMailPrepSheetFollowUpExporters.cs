@@ -1,5 +1,5 @@
 /*
- * Contracts for three more PDF exports: a mail reading, a preparation sheet and a follow-up
+ * Contracts for three PDF exports: a mail reading, a preparation sheet and a follow-up
  * letter. Each has one Export call from its own request type to its own result type.
  */
 using BaikaPro.Application.Readings;
