@@ -80,7 +80,7 @@ public static class BaikaFamilyMatrixBuilder
             var subject = m.Person.ToSubject();
             // The life reading is composed again here, and its Reading is the base for every year
             // in the row.
-            var size = composer.ComposeLife(subject, m.Person.BirthJst, m.Person.BirthTimeKnown, profile);
+            var life = composer.ComposeLife(subject, m.Person.BirthJst, m.Person.BirthTimeKnown, profile);
             var cells = new List<BaikaFamilyTimelineCell>();
             for (var y = fromYear; y < fromYear + TimelineYears; y++)
             {
@@ -91,7 +91,7 @@ public static class BaikaFamilyMatrixBuilder
                 if (age < 0 || age > 100) { cells.Add(new BaikaFamilyTimelineCell(y, null, null, "")); continue; }
                 try
                 {
-                    var period = composer.ComposeYear(subject, size.Reading, y, profile);
+                    var period = composer.ComposeYear(subject, life.Reading, y, profile);
                     cells.Add(new BaikaFamilyTimelineCell(y, period.Net, period.LifeVsPeriodRelation,
                         BaikaSignedText.RelationShort(period.LifeVsPeriodRelation)));
                 }

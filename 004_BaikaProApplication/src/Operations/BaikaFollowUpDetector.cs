@@ -45,14 +45,14 @@ public static class BaikaFollowUpDetector
         var lunar = new LunarConverter();
 
         // 終身卦・体用（流年の解説・文面へ差し込む文脈）はお客様ごとに一度だけ作る
-        var info = new ReadingSubject(customerName, customerId, birthDate, gender);
+        var subject = new ReadingSubject(customerName, customerId, birthDate, gender);
         // An unknown birth time falls back to noon, and the flag passed alongside tells the
         // composer whether a time was really given.
-        var firstActivity = birthDate.ToDateTime(birthTime ?? new TimeOnly(12, 0));
+        var birthJst = birthDate.ToDateTime(birthTime ?? new TimeOnly(12, 0));
         BaikaReadingDocument document;
         try
         {
-            document = composer.ComposeLife(info, firstActivity, birthTime is not null, p);
+            document = composer.ComposeLife(subject, birthJst, birthTime is not null, p);
         }
         catch
         {
@@ -76,7 +76,7 @@ public static class BaikaFollowUpDetector
                 // and be no later than the end day.
                 if (newYear is { } ny && ny > fromExclusive && ny <= toInclusive)
                 {
-                    var period = composer.ComposeYear(info, document.Reading, year, p);
+                    var period = composer.ComposeYear(subject, document.Reading, year, p);
                     events.Add(new FollowUpEvent(customerId, customerName, ny, "流年卦の切替",
                         $"{year}年の流年卦に切り替わります　{period.Hexagrams.Primary.Name}",
                         $"終身卦の体（{document.TiYong.TiLabel}）との関係：{period.RelationLabel}　年の切替＝{(p.YearBoundary == YearBoundary.LunarNewYear ? "旧正月" : "立春")}"));

@@ -467,8 +467,8 @@ public static class BaikaDeepReadingSelector
             var (from, to, relation) = blocks[i];
             // A block whose relation has no key is skipped, but i still advances, so later blocks
             // keep their stage positions.
-            var side = RelationKey(relation);
-            if (side is null)
+            var relationKey = RelationKey(relation);
+            if (relationKey is null)
             {
                 continue;
             }
@@ -489,7 +489,7 @@ public static class BaikaDeepReadingSelector
                 // The modulo wraps the index: with 7 themes and start 5, the order tried is 5, 6,
                 // 0, 1, 2, 3, 4.
                 var key = ThemeKey(themes[(start + t) % themes.Count]);
-                var entry = key is null ? null : Text.Library.TiYongThemeLibrary.Find(side, key);
+                var entry = key is null ? null : Text.Library.TiYongThemeLibrary.Find(relationKey, key);
                 // HashSet.Add returns false for a key already taken, so a repeated entry is passed
                 // over and the next theme is tried.
                 if (entry is not null && seenKeys.Add(entry.Key))
