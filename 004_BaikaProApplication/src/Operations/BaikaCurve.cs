@@ -32,7 +32,7 @@ public static class BaikaLifetimeCurve
         int birthYear, BaikaProfile profile)
     {
         var points = new List<BaikaCurvePoint>();
-        for (var age = 0; age <= 100; age++)
+        for (var age = 0; age <= BaikaLifetimeReport.MaxAge; age++)
         {
             var year = birthYear + age;
             try
@@ -55,7 +55,7 @@ public static class BaikaLifetimeCurve
         IReadOnlyList<BaikaCurvePoint> points)
     {
         var blocks = new List<BaikaCurveBlock>();
-        for (var block = 0; block < 10; block++)
+        for (var block = 0; block < BaikaLifetimeReport.BlockCount; block++)
         {
             var (start, end) = BaikaLifetimeReport.BlockAges(block);
             var p = points.Where(x => x.Age >= start && x.Age <= end).ToList();
