@@ -33,9 +33,9 @@ public static class PremiumBatchKinds
             // aliases must match exactly. Unknown tokens map to null and are skipped.
             var parsed = raw.ToLowerInvariant() switch
             {
-                "techo" or "手帳" or "年間手帳" => (PremiumBatchKind?)PremiumBatchKind.Techo,
-                "差分" or "diff" or "リピーター差分レポート" => (PremiumBatchKind?)PremiumBatchKind.Diff,
-                "月運" or "monthly" or "月運深掘りレポート" => (PremiumBatchKind?)PremiumBatchKind.Monthly,
+                "techo" or "手帳" or "年間手帳" => PremiumBatchKind.Techo,
+                "差分" or "diff" or "リピーター差分レポート" => PremiumBatchKind.Diff,
+                "月運" or "monthly" or "月運深掘りレポート" => PremiumBatchKind.Monthly,
                 _ => (PremiumBatchKind?)null,
             };
             if (parsed is not null)

@@ -95,7 +95,7 @@ public sealed partial class BaikaReadingComposer
         // Every section is derived from the same reading. The AI summary is computed here once and
         // stored. Deep readings depend on the static PremiumReadingLibrary.Enabled flag and are an
         // empty array when it is off.
-        var document = new BaikaReadingDocument
+        return new BaikaReadingDocument
         {
             Subject = subject,
             Question = question,
@@ -115,7 +115,6 @@ public sealed partial class BaikaReadingComposer
                 ? BaikaDeepReadingSelector.Build(reading)
                 : Array.Empty<BaikaDeepReadingGroup>()
         };
-        return document;
     }
 
     private BaikaCastSection BuildCast(BaikaReading r)
