@@ -194,62 +194,62 @@ public partial class App : System.Windows.Application
         // arguments.
         if (TryGetArgValue(e.Args, "--qa-seed") is { } qaSeedDb)
         {
-            Shutdown(ProToolsV3Cli.QaSeed(_serviceProvider, qaSeedDb) ? 0 : 1);
+            Shutdown(ExpertToolsCli.QaSeed(_serviceProvider, qaSeedDb) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-ruleset-pdf") is { } rsOut)
         {
-            Shutdown(ProToolsV3Cli.ExportRuleSet(_serviceProvider, rsOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportRuleSet(_serviceProvider, rsOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-family-pdf") is { } famOut)
         {
-            Shutdown(ProToolsV3Cli.ExportFamily(_serviceProvider, famOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportFamily(_serviceProvider, famOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-mail-draft") is { } mailOut)
         {
-            Shutdown(ProToolsV3Cli.ExportMailDraft(_serviceProvider, mailOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportMailDraft(_serviceProvider, mailOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-lecturer-kit") is { } lecOut)
         {
-            Shutdown(ProToolsV3Cli.ExportLecturerKit(_serviceProvider, lecOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportLecturerKit(_serviceProvider, lecOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-followup") is { } fwOut)
         {
-            Shutdown(ProToolsV3Cli.ExportFollowUp(_serviceProvider, fwOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportFollowUp(_serviceProvider, fwOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-prepsheet") is { } prepOut)
         {
-            Shutdown(ProToolsV3Cli.ExportPrepSheet(_serviceProvider, prepOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportPrepSheet(_serviceProvider, prepOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-sns") is { } snsOut)
         {
-            Shutdown(ProToolsV3Cli.ExportSns(_serviceProvider, snsOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportSns(_serviceProvider, snsOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-monthly-pdf") is { } monOut)
         {
-            Shutdown(ProToolsV3Cli.ExportMonthly(_serviceProvider, monOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportMonthly(_serviceProvider, monOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-text") is { } txtOut)
         {
-            Shutdown(ProToolsV3Cli.ExportTextReport(_serviceProvider, txtOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportTextReport(_serviceProvider, txtOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-ics") is { } icsOut)
         {
-            Shutdown(ProToolsV3Cli.ExportIcs(_serviceProvider, icsOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportIcs(_serviceProvider, icsOut, e.Args) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-batch") is { } batchOut)
         {
-            Shutdown(ProToolsV3Cli.ExportBatch(_serviceProvider, batchOut, e.Args) ? 0 : 1);
+            Shutdown(ExpertToolsCli.ExportBatch(_serviceProvider, batchOut, e.Args) ? 0 : 1);
             return;
         }
 

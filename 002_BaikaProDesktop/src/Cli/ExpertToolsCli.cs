@@ -37,7 +37,7 @@ namespace BaikaPro.Desktop.Cli;
 /// テキスト・RTF／予約の.ics／一括量産 を扱う。
 /// 共通の指定：--ruleset=standard|risshun（流派）／--name／--birth yyyy-MM-dd／--time HH:mm／--gender 男|女
 /// </summary>
-internal static class ProToolsV3Cli
+internal static class ExpertToolsCli
 {
     /// <summary>--key value／--key=value を読む。</summary>
     private static string? Arg(string[] args, string key)
