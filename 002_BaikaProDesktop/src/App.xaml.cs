@@ -190,11 +190,11 @@ public partial class App : System.Windows.Application
             return;
         }
 
-        // --qa-seed takes a database path and, unlike the exports around it, receives no other
+        // --qa-seed takes an output folder and, unlike the exports around it, receives no other
         // arguments.
-        if (TryGetArgValue(e.Args, "--qa-seed") is { } qaSeedDb)
+        if (TryGetArgValue(e.Args, "--qa-seed") is { } qaSeedOut)
         {
-            Shutdown(ExpertToolsCli.QaSeed(_serviceProvider, qaSeedDb) ? 0 : 1);
+            Shutdown(ExpertToolsCli.QaSeed(_serviceProvider, qaSeedOut) ? 0 : 1);
             return;
         }
         if (TryGetArgValue(e.Args, "--export-ruleset-pdf") is { } rsOut)
