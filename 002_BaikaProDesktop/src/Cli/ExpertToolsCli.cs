@@ -201,7 +201,7 @@ internal static class ExpertToolsCli
         if (!Guard("QA用サンプルデータ作成", outputDirectory, "qa-seed-result.json")) return false;
         // Refuses unless BAIKA_PRO_DATA_DIR holds a non-blank value. In that case nothing is
         // written to the output folder and no result JSON appears.
-        if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("BAIKA_PRO_DATA_DIR")))
+        if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(BaikaAppPlatform.DataDirVariable)))
         {
             Console.Error.WriteLine("--qa-seed は BAIKA_PRO_DATA_DIR（QA用の隔離ディレクトリ）を指定したときだけ実行できます。本番の顧客DBには作成しません。");
             return false;
