@@ -660,7 +660,7 @@ internal static class ExpertToolsCli
         {
             // The folder name combines display name and ID, passed through MakeSafeFileName, so
             // two customers with the same name still get separate folders.
-            string customerDir = Path.Combine(dir, PdfReportComponentsName(target.DisplayName + "_" + target.CustomerId));
+            string customerDir = Path.Combine(dir, SafeFolderName(target.DisplayName + "_" + target.CustomerId));
             Directory.CreateDirectory(customerDir);
             TimeOnly? birthTime = byId[target.CustomerId].BirthTime;
             ReadingSubject subject = new(target.DisplayName, target.CustomerId, target.BirthDate, target.Gender);
@@ -724,7 +724,7 @@ internal static class ExpertToolsCli
     /// <summary>
     /// Customer folder names go through the PDF library's file-name cleaner.
     /// </summary>
-    private static string PdfReportComponentsName(string name) => PdfReportComponents.MakeSafeFileName(name);
+    private static string SafeFolderName(string name) => PdfReportComponents.MakeSafeFileName(name);
 
     // ------- 補助 -------
     private static readonly JsonSerializerOptions Json = new() { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
