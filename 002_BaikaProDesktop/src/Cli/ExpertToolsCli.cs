@@ -468,12 +468,12 @@ internal static class ExpertToolsCli
         provider.GetRequiredService<FortuneKit.Application.Practice.InitializePracticeStoreUseCase>().ExecuteAsync().GetAwaiter().GetResult();
         // Reads at most 2000 appointments and keeps those whose local-time date equals the target
         // date.
-        var practice = provider.GetRequiredService<ListAppointmentsUseCase>().ExecuteAsync(2000).GetAwaiter().GetResult()
+        var appointments = provider.GetRequiredService<ListAppointmentsUseCase>().ExecuteAsync(2000).GetAwaiter().GetResult()
             .Where(a => DateOnly.FromDateTime(a.ScheduledAt.LocalDateTime) == target).ToList();
         IReadOnlyList<CustomerListItemDto> customers = LoadCustomers(provider, 500);
         var sessions = provider.GetRequiredService<ListReadingSessionsUseCase>();
         var noteStore = provider.GetRequiredService<ICockpitNoteStore>();
-        var inputs = practice.Select(a =>
+        var inputs = appointments.Select(a =>
         {
             // Matches the appointment's trimmed name against display names exactly; the customer
             // names themselves are not trimmed.
@@ -495,7 +495,7 @@ internal static class ExpertToolsCli
         // AppointmentCount is the number of appointments on the target date, one prep input each.
         WriteResultJson(dir, "prepsheet-result.json", new
         {
-            TargetDate = target.ToString("yyyy-MM-dd"), AppointmentCount = practice.Count,
+            TargetDate = target.ToString("yyyy-MM-dd"), AppointmentCount = appointments.Count,
             result.OutputPath, result.PageCount, result.Message
         });
         if (!string.IsNullOrEmpty(result.OutputPath)) return true;
