@@ -125,7 +125,7 @@ internal static class VerificationCli
         // leaves the self-test in its prior activation and screen state.
         var originalScreen = shell.SelectedScreen;
         var originalName = shell.IntakeDisplayName;
-        object trialShell;
+        object shellSnapshot;
         object trialInput;
         try
         {
@@ -160,7 +160,7 @@ internal static class VerificationCli
 
             // Captured while the shell is still activated, after CastNow, so NowCast and the
             // preview reflect that recast.
-            trialShell = new
+            shellSnapshot = new
             {
                 ProductName = shell.ProductName,
                 CurrentScreenTitle = shell.CurrentScreenTitle,
@@ -211,7 +211,7 @@ internal static class VerificationCli
                 SHA256.HashData(Encoding.UTF8.GetBytes(LicensePublicKeyPem))),
             ScreenCount = allScreenCount,
             IsActivatedAtStartup = hadActivation,
-            Shell = trialShell,
+            Shell = shellSnapshot,
             Trial = trialInput,
         };
 
@@ -224,9 +224,9 @@ internal static class VerificationCli
         ShellViewModel shell,
         List<Check> checks)
     {
-        // priorName holds the intake birth-date text, which is written back in finally.
+        // priorBirthDate holds the intake birth-date text, which is written back in finally.
         var wasActivated = shell.IsActivated;
-        var priorName = shell.IntakeBirthDateText;
+        var priorBirthDate = shell.IntakeBirthDateText;
         var priorScreen = shell.SelectedScreen;
         try
         {
@@ -299,7 +299,7 @@ internal static class VerificationCli
         {
             // The birth text is restored while the shell is still in trial mode, before activation
             // and screen are put back.
-            shell.IntakeBirthDateText = priorName;
+            shell.IntakeBirthDateText = priorBirthDate;
             shell.IsActivated = wasActivated;
             shell.SelectedScreen = priorScreen;
         }
@@ -416,16 +416,16 @@ internal static class VerificationCli
         shell.NewCustomerBirthTimeText = "12:00";
         shell.NewCustomerGenderText = "女";
         shell.CreateCustomerCommand.Execute(null);
-        var partner = shell.SelectedCustomer;
+        var customerA = shell.SelectedCustomer;
         shell.NewCustomerDisplayName = "サンプル 太郎";
         shell.NewCustomerBirthDateText = "1988/02/02";
         shell.NewCustomerBirthTimeText = "12:00";
         shell.NewCustomerGenderText = "男";
         shell.CreateCustomerCommand.Execute(null);
-        var others = shell.SelectedCustomer;
+        var customerB = shell.SelectedCustomer;
         // The first created customer becomes side A and the second side B.
-        shell.SelectedCustomer = partner;
-        shell.SelectedCompatibilityCustomerB = others;
+        shell.SelectedCustomer = customerA;
+        shell.SelectedCompatibilityCustomerB = customerB;
     }
 
     /// <summary>鑑定画面で既定サンプルになるはずの入力を準備する。</summary>
