@@ -37,7 +37,7 @@ namespace BaikaPro.Desktop.Cli;
 /// テキスト・RTF／予約の.ics／一括量産 を扱う。
 /// 共通の指定：--ruleset=standard|risshun（流派）／--name／--birth yyyy-MM-dd／--time HH:mm／--gender 男|女
 /// </summary>
-internal static class ProToolsV3Cli
+internal static class ExpertToolsCli
 {
     /// <summary>--key value／--key=value を読む。</summary>
     private static string? Arg(string[] args, string key)
@@ -201,7 +201,7 @@ internal static class ProToolsV3Cli
         if (!Guard("QA用サンプルデータ作成", outputDirectory, "qa-seed-result.json")) return false;
         // Refuses unless BAIKA_PRO_DATA_DIR holds a non-blank value. In that case nothing is
         // written to the output folder and no result JSON appears.
-        if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("BAIKA_PRO_DATA_DIR")))
+        if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(BaikaAppPlatform.DataDirVariable)))
         {
             Console.Error.WriteLine("--qa-seed は BAIKA_PRO_DATA_DIR（QA用の隔離ディレクトリ）を指定したときだけ実行できます。本番の顧客DBには作成しません。");
             return false;
@@ -468,12 +468,12 @@ internal static class ProToolsV3Cli
         provider.GetRequiredService<FortuneKit.Application.Practice.InitializePracticeStoreUseCase>().ExecuteAsync().GetAwaiter().GetResult();
         // Reads at most 2000 appointments and keeps those whose local-time date equals the target
         // date.
-        var practice = provider.GetRequiredService<ListAppointmentsUseCase>().ExecuteAsync(2000).GetAwaiter().GetResult()
+        var appointments = provider.GetRequiredService<ListAppointmentsUseCase>().ExecuteAsync(2000).GetAwaiter().GetResult()
             .Where(a => DateOnly.FromDateTime(a.ScheduledAt.LocalDateTime) == target).ToList();
         IReadOnlyList<CustomerListItemDto> customers = LoadCustomers(provider, 500);
         var sessions = provider.GetRequiredService<ListReadingSessionsUseCase>();
         var noteStore = provider.GetRequiredService<ICockpitNoteStore>();
-        var inputs = practice.Select(a =>
+        var inputs = appointments.Select(a =>
         {
             // Matches the appointment's trimmed name against display names exactly; the customer
             // names themselves are not trimmed.
@@ -495,7 +495,7 @@ internal static class ProToolsV3Cli
         // AppointmentCount is the number of appointments on the target date, one prep input each.
         WriteResultJson(dir, "prepsheet-result.json", new
         {
-            TargetDate = target.ToString("yyyy-MM-dd"), AppointmentCount = practice.Count,
+            TargetDate = target.ToString("yyyy-MM-dd"), AppointmentCount = appointments.Count,
             result.OutputPath, result.PageCount, result.Message
         });
         if (!string.IsNullOrEmpty(result.OutputPath)) return true;
@@ -660,7 +660,7 @@ internal static class ProToolsV3Cli
         {
             // The folder name combines display name and ID, passed through MakeSafeFileName, so
             // two customers with the same name still get separate folders.
-            string customerDir = Path.Combine(dir, PdfReportComponentsName(target.DisplayName + "_" + target.CustomerId));
+            string customerDir = Path.Combine(dir, SafeFolderName(target.DisplayName + "_" + target.CustomerId));
             Directory.CreateDirectory(customerDir);
             TimeOnly? birthTime = byId[target.CustomerId].BirthTime;
             ReadingSubject subject = new(target.DisplayName, target.CustomerId, target.BirthDate, target.Gender);
@@ -724,7 +724,7 @@ internal static class ProToolsV3Cli
     /// <summary>
     /// Customer folder names go through the PDF library's file-name cleaner.
     /// </summary>
-    private static string PdfReportComponentsName(string name) => PdfReportComponents.MakeSafeFileName(name);
+    private static string SafeFolderName(string name) => PdfReportComponents.MakeSafeFileName(name);
 
     // ------- 補助 -------
     private static readonly JsonSerializerOptions Json = new() { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
