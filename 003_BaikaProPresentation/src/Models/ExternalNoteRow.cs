@@ -8,8 +8,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace BaikaPro.Presentation.Models;
 
 /// <summary>
-/// 周易観測記録の一行。外部から聴いた事象とユーザーの記録（メモ・結果表記・採用可否）を編集する
-/// （docs/213 §4.1・§4.4・§4.5）。アプリは占断を自動判定しない。
+/// 周易観測記録の一行。外部から聴いた事象とユーザーの記録（メモ・結果表記・採用可否）を編集する。
+/// アプリは占断を自動判定しない。
 /// </summary>
 public sealed partial class ExternalNoteRow : ObservableObject
 {

@@ -14,8 +14,8 @@ using BaikaPro.Text;
 namespace BaikaPro.Presentation.Models;
 
 /// <summary>
-/// 結果なしでも常に引ける対象（考察A）。自前マスタ・流派設定の表示用整形。
-/// 出典の作品名・頁・版を UI に出さない（コア不変条件3 の呼出側）。
+/// 結果なしでも常に引ける対象。自前マスタ・流派設定の表示用整形。
+/// 出典の作品名・頁・版を UI に出さない。
 /// </summary>
 public static class MasterCatalog {
     public static IReadOnlyList<GlossaryRow> BuildGlossary(BaikaTextRepository text)

@@ -10,7 +10,7 @@ namespace BaikaPro.Presentation.Models;
 
 /// <summary>
 /// 暦基準ルール（<see cref="RuleSet"/>）の各軸（年切替・日切替・閏月・旺相の月判定・判定序列有無）の
-/// 表示文言と値の対応（docs/221 §6.1）。ルール設定画面と単行占サマリで共有する静的データ。
+/// 表示文言と値の対応。ルール設定画面と単行占サマリで共有する静的データ。
 /// </summary>
 public static class RuleSetAxisLabels
 {
@@ -44,7 +44,7 @@ public static class RuleSetAxisLabels
         ("ユーザー定義の序列", JudgementProfileKind.UserDefined)
     ];
 
-    /// <summary>既定の判定序列ページで扱う体用関係の表示文言（固定順・読取専用、docs/258 §3-2-c-δ）。</summary>
+    /// <summary>既定の判定序列ページで扱う体用関係の表示文言（固定順・読取専用）。</summary>
     public static IReadOnlyList<string> RelationLabels { get; } = JudgementTable.StandardOrder
         .Select(FiveElementRules.ToJa).ToArray();
 

@@ -57,7 +57,7 @@ public static class MailDraftBuilder
     public static CategoryOption ResolveCategory(string categoryId) =>
         Categories.FirstOrDefault(c => c.Id == categoryId) ?? Categories[0];
 
-    /// no.188: テンプレ上の日本語カテゴリ名 (「結婚」「転職」など) や、英語ID以外の
+    /// テンプレ上の日本語カテゴリ名 (「結婚」「転職」など) や、英語ID以外の
     ///   緩い指定を、確実にカテゴリ値へ変換する。AIが別名で返してきても破綻しない。
     public static CategoryOption ResolveCategoryFromLoose(string? text)
     {

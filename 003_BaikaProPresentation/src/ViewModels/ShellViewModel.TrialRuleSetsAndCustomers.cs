@@ -594,7 +594,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         AlertSummary = $"今後30日の誕生日 {BirthdayAlerts.Count} 件";
     }
 
-    // ==== 相性鑑定（スパイク2） ====
+    // ==== 相性鑑定 ====
 
     /// <summary>相性鑑定の相手を決める（未選択時は、選択中の本人以外の先頭顧客にフォールバック）。</summary>
     private CustomerListItem ResolveCompatibilityPartner()
