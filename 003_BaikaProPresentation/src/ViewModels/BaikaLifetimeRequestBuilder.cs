@@ -154,7 +154,7 @@ public static class BaikaLifetimeRequestBuilder
         G(Guide, "流年卦の起点", RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Year, profile.YearBoundary),
             "各年の起点で時間起卦した卦を、終身卦の体と比較します（本製品独自の指標）");
         G(Guide, "終身卦の体", life.TiYong.TiLabel, "終身卦 " + life.Hexagrams.Primary.Name);
-        G(Guide, "対象年数", $"{years.Count}年（0〜{100}歳）",
+        G(Guide, "対象年数", $"{years.Count}年（0〜100歳）",
             skipped > 0 ? $"暦データ範囲外の{skipped}年は除いています（暦の対応は1900〜2100年）" : "全年を算出しました");
         // Count includes only years whose LifeVsPeriodRelation is set, so these totals can add up
         // to less than years.Count.
@@ -193,10 +193,9 @@ public static class BaikaLifetimeRequestBuilder
         }
         // When the library is disabled, the caller receives an empty list and the blocks list goes
         // unused.
-        IReadOnlyList<BaikaDeepReadingGroup> blockBodies = !PremiumReadingLibrary.Enabled
+        ageBlockDeep = !PremiumReadingLibrary.Enabled
             ? []
             : BaikaDeepReadingSelector.BuildForLifetimeBlocks(blocks, BaikaDeepReadingSelector.TrigramKey(life.Reading.Analysis.Ti.Trigram.Name));
-        ageBlockDeep = blockBodies;
         AddElementGuide(lines, text, master, life);
         return lines;
     }

@@ -96,11 +96,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>いまのJSTを画面表示用の日時に。</summary>
     private static DateTime NowJst()
     {
-        var utcNow = DateTimeOffset.UtcNow;
         // The offset is taken from CastInput.JstOffset. Reading .DateTime afterwards drops the
         // offset and keeps the JST wall-clock time, whatever the machine's own time zone is.
-        var jst = utcNow.ToOffset(CastInput.JstOffset);
-        return jst.DateTime;
+        return DateTimeOffset.UtcNow.ToOffset(CastInput.JstOffset).DateTime;
     }
 
     /// <summary>

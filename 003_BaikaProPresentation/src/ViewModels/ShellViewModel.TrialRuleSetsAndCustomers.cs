@@ -431,7 +431,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         }
 
         // An empty or unparsable time becomes null rather than an error.
-        TimeOnly? birthTime = TimeOnly.TryParse(NewCustomerBirthTimeText, out var bt) ? bt : (TimeOnly?)null;
+        TimeOnly? birthTime = TimeOnly.TryParse(NewCustomerBirthTimeText, out var bt) ? bt : null;
         var gender = ParseGenderLabel(NewCustomerGenderText);
         // The provisional id comes from the local clock's time of day down to milliseconds, and it
         // is replaced by the store's id when saving succeeds.
