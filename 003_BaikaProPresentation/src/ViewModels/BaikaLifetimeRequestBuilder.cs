@@ -269,7 +269,7 @@ public static class BaikaLifetimeRequestBuilder
         // Each row's value packs the element name, its per-trigram correspondences and a branch
         // label. The note starts with the relation's meaning text.
         void Add(string label, TiYongRelation rel, FiveElement e, string branches, string note) =>
-            lines.Add(new ReadingLineDto("体五行指針", label, P(e.ToJa(), WangSlots(e), branches),
+            lines.Add(new ReadingLineDto("体五行指針", label, P(e.ToJa(), TrigramsWithMarks(e), branches),
                 RationaleLabels.RelationMeaning(rel) + "。" + note));
 
         // Only the producing element and the same element get branch labels from the timing data.
@@ -287,7 +287,7 @@ public static class BaikaLifetimeRequestBuilder
 
         // Lists every trigram of the given element. Each shows its correspondences for four
         // categories, in the fixed order direction, colour, taste and season.
-        string WangSlots(FiveElement e)
+        string TrigramsWithMarks(FiveElement e)
         {
             var ideas = new List<string>();
             // 同じ五行の八卦ごとに、万物類象（後天方位・色・味・時序）を並べる。

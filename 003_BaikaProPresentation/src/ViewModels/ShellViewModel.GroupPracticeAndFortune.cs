@@ -446,14 +446,14 @@ public partial class ShellViewModel
         // Days come from the Gregorian FortuneYear and FortuneMonth, so 2024 and 2 give 29 rows;
         // days that fail to compose are skipped, and today is taken from NowJst.
         var daysInMonth = System.DateTime.DaysInMonth(year, month);
-        var todayUtcDate = System.DateOnly.FromDateTime(NowJst());
+        var todayJst = System.DateOnly.FromDateTime(NowJst());
         for (var day = 1; day <= daysInMonth; day++)
         {
             try
             {
                 var date = new System.DateOnly(year, month, day);
                 var doc = _readingComposer.ComposeDay(_lifeSubject, _lifeDocument.Reading, date, profile);
-                DailyFortunes.Add(ToRow($"{day}日", doc, date == todayUtcDate));
+                DailyFortunes.Add(ToRow($"{day}日", doc, date == todayJst));
             }
             catch { /* 計算不能な日は除外する。 */ }
         }

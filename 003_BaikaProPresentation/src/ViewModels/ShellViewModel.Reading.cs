@@ -401,7 +401,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         // 鑑定書クリック前から自動応答する（問いの入力につれて）。
         // 体験版は深掘り読みを含めず、末尾に告知を付ける。
-        var narrative = ApplyTrialTextCap(BuildReadingNarrative(document, includeDeepReadings: !IsTrial));
+        var narrative = AppendTrialFooter(BuildReadingNarrative(document, includeDeepReadings: !IsTrial));
         _defaultNarrative = narrative;
         PreviewText = narrative;
         // The key joins the document's SubjectKey with the active observations. Toggling or
@@ -463,7 +463,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>
     /// The footer is appended after the whole narrative, so trial text is never shortened.
     /// </summary>
-    private string ApplyTrialTextCap(string text) =>
+    private string AppendTrialFooter(string text) =>
         IsTrial ? text + TrialTextFooterNotice : text;
 
     /// <summary>
