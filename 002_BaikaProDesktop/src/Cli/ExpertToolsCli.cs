@@ -275,7 +275,7 @@ internal static class ExpertToolsCli
         return true;
     }
 
-    // ---------- 流派比較レポートPDF（--export-ruleset） ----------
+    // ---------- 流派比較レポートPDF（--export-ruleset-pdf） ----------
 
     public static bool ExportRuleSet(IServiceProvider provider, string outputDirectory, string[] args)
     {
@@ -299,7 +299,7 @@ internal static class ExpertToolsCli
         return Finish("ruleset-pdf-result.json", dir, result, result.OutputPath, result.Message);
     }
 
-    // ---------- 家族相性マトリクスPDF（--export-family） ----------
+    // ---------- 家族相性マトリクスPDF（--export-family-pdf） ----------
 
     public static bool ExportFamily(IServiceProvider provider, string outputDirectory, string[] args)
     {
@@ -326,7 +326,7 @@ internal static class ExpertToolsCli
         return Finish("family-pdf-result.json", dir, result, result.OutputPath, result.Message);
     }
 
-    // ---------- メール鑑定パック（--export-mail） ----------
+    // ---------- メール鑑定パック（--export-mail-draft） ----------
 
     public static bool ExportMailDraft(IServiceProvider provider, string outputDirectory, string[] args)
     {
@@ -557,7 +557,7 @@ internal static class ExpertToolsCli
         return results.Count > 0 && results.All(r => !string.IsNullOrEmpty(r.OutputPath));
     }
 
-    // ---------- 月運深掘りレポートPDF（--export-monthly） ----------
+    // ---------- 月運深掘りレポートPDF（--export-monthly-pdf） ----------
 
     public static bool ExportMonthly(IServiceProvider provider, string outputDirectory, string[] args)
     {
@@ -574,7 +574,7 @@ internal static class ExpertToolsCli
         return Finish("monthly-deep-report-pdf-result.json", dir, result, result.OutputPath, result.Message);
     }
 
-    // ---------- 鑑定文のテキスト/RTF書き出し（--export-text-report） ----------
+    // ---------- 鑑定文のテキスト/RTF書き出し（--export-text） ----------
 
     public static bool ExportTextReport(IServiceProvider provider, string outputDirectory, string[] args)
     {

@@ -18,8 +18,8 @@ namespace BaikaPro.Desktop.Cli;
 /// <summary>
 /// UI smoke 用 CLI: Pro ツール（択日 / 暦 / 手帳 / リピーター差分 PDF）。
 /// 本番と同じゲート → サービス → 出力ディレクトリの result.json 契約に従う。
-/// 引数: --tools-calendar-pdf / --tools-takujitsu-pdf / --tools-techo-pdf / --tools-diff-pdf
-/// 共通: --out DIR --name 氏名 --birth YYYY-MM-DD --time HH:mm --gender 男|女|unknown --ruleset standard|risshun_latezi
+/// 引数: --export-calendar-pdf DIR / --export-takujitsu-pdf DIR / --export-techo-pdf DIR / --export-diff-pdf DIR
+/// 共通: --name 氏名 --birth YYYY-MM-DD --time HH:mm --gender 男|女|unknown --ruleset standard|risshun_latezi
 /// </summary>
 internal static class ProToolsCli
 {
